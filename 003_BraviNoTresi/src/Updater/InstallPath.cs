@@ -1,0 +1,14 @@
+namespace BraviNo.Tresi.Updater {
+    public class InstallPath {
+
+        public bool IsRelative {
+            get;
+            set;
+        }
+
+        public string Path {
+            get;
+            set;
+        }
+    }
+}
