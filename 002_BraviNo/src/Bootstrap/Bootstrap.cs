@@ -129,7 +129,7 @@ namespace Bootstrap
           IRequest ireq = x.ringReq.Dequeue(1)[0];
           HttpRequestMessageWrapper req = (HttpRequestMessageWrapper)ireq;
           HttpRequestMessage hmsg = x.getHttpRequestMessage.Invoke(req);
-          ((FSharp.Control.ReplaySubject<object>)Logger.cache.Invoke(typeof(HttpRequestMessage))).OnNext(hmsg);
+          ((FSharpx.Control.ReplaySubject<object>)Logger.cache.Invoke(typeof(HttpRequestMessage))).OnNext(hmsg);
           System.Threading.Thread.Sleep(1);
           bRes = true;
       }
@@ -155,7 +155,7 @@ namespace Bootstrap
                 IResponse iresp = x.ringResp.Dequeue(1)[0];
                 HttpResponseMessageWrapper resp = (HttpResponseMessageWrapper)iresp;
                 HttpResponseMessage hmsg = x.getHttpResponseMessage.Invoke(resp);
-                ((FSharp.Control.ReplaySubject<object>)Logger.cache.Invoke(typeof(HttpResponseMessage))).OnNext(hmsg);
+                ((FSharpx.Control.ReplaySubject<object>)Logger.cache.Invoke(typeof(HttpResponseMessage))).OnNext(hmsg);
                 System.Threading.Thread.Sleep(1);
                 bRes = true;
             }

@@ -5,14 +5,13 @@ namespace BraviNo.Tresi
     using System;
     using System.Net;
     using System.Windows;
-    using ViewModelIoC;
 
     /// <summary>
     /// Editor state for login credentials; it holds the values and builds the credentials the
     /// connection sends.
     /// </summary>
     [Serializable]
-    public class AuthEditorViewModel : ViewModelBase
+    public partial class AuthEditorViewModel : ViewModelBase
     {
         internal string name;
 

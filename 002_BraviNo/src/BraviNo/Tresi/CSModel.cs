@@ -31,30 +31,36 @@ namespace BraviNo.Tresi
 
         public int AgentCount
             {
+            get { return agentCount; }
             // The field is passed by ref, so the helper updates the backing field itself and
             // raises the change under the given property name.
             set { RaiseAndSetIfChanged(ref agentCount, value, "AgentCount"); }
             }
         public int AgentCreationIntervalInMsec
             {
+            get { return agentCreationIntervalInMsec; }
             set { RaiseAndSetIfChanged(ref agentCreationIntervalInMsec, value, "AgentCreationIntervalInMsec"); }
             }
 
         public int InvokeIntervalMsec
             {
+            get { return invokeIntervalMsec; }
             set { RaiseAndSetIfChanged(ref invokeIntervalMsec, value, "InvokeIntervalMsec"); }
             }
 
         public int TestDurationInSec
             {
+            get { return testDurationInSec; }
             set { RaiseAndSetIfChanged(ref testDurationInSec, value, "TestDurationInSec"); }
             }
         public int BurstDurationInSec
             {
-            set { RaiseAndSetIfChanged(ref burstDurationInSec, value, " BurstDurationInSec"); }
+            get { return burstDurationInSec; }
+            set { RaiseAndSetIfChanged(ref burstDurationInSec, value, "BurstDurationInSec"); }
             }
         public int BurstIntervalInMsec
             {
+            get { return burstIntervalInMsec; }
             set { RaiseAndSetIfChanged(ref burstIntervalInMsec, value, "BurstIntervalInMsec"); }
             }
         /// <summary>
@@ -66,7 +72,7 @@ namespace BraviNo.Tresi
             RaiseAndSetIfChanged(ref invokeIntervalMsec, 1000, "InvokeIntervalMsec");
             RaiseAndSetIfChanged(ref testDurationInSec, 120, "TestDurationInSec");
             RaiseAndSetIfChanged(ref agentCreationIntervalInMsec, 1000, "AgentCreationIntervalInMsec");
-            RaiseAndSetIfChanged(ref burstDurationInSec, 60, " BurstDurationInSec");
+            RaiseAndSetIfChanged(ref burstDurationInSec, 60, "BurstDurationInSec");
             RaiseAndSetIfChanged(ref burstIntervalInMsec, 10000, "BurstIntervalInMsec");
             }
 
@@ -90,7 +96,7 @@ namespace BraviNo.Tresi
         public void DefaultBurstLoad()
             {
             RaiseAndSetIfChanged(ref agentCount, 5, "AgentCount");
-            RaiseAndSetIfChanged(ref burstDurationInSec, 60, " BurstDurationInSec");
+            RaiseAndSetIfChanged(ref burstDurationInSec, 60, "BurstDurationInSec");
             RaiseAndSetIfChanged(ref burstIntervalInMsec, 10000, "BurstIntervalInMsec");
             RaiseAndSetIfChanged(ref testDurationInSec, 120, "TestDurationInSec");
             }

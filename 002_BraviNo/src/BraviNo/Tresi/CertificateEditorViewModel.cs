@@ -6,13 +6,12 @@ namespace BraviNo.Tresi
     using System.Security.Cryptography.X509Certificates;
     using System.Windows;
     using System.Windows.Data;
-    using ViewModelIoC;
 
     /// <summary>
     /// Editor state for picking a client certificate from the certificate stores.
     /// </summary>
     [Serializable]
-    public class CertificateEditorViewModel : ViewModelBase
+    public partial class CertificateEditorViewModel : ViewModelBase
     {
         internal string selectionMessage;
 

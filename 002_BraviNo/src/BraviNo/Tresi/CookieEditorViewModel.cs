@@ -13,7 +13,7 @@ namespace BraviNo.Tresi
     /// </summary>
     [Serializable]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-    public class CookieEditorViewModel : ViewModelBase
+    public partial class CookieEditorViewModel : ViewModelBase
     {
         internal string name;
         internal string value;

@@ -12,7 +12,7 @@ namespace BraviNo.Tresi
     /// </summary>
     [Serializable]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-    public class CookieModel : ViewModelBase
+    public partial class CookieModel : ViewModelBase
     {
         internal CookieDTO cook;
         internal bool canSave;

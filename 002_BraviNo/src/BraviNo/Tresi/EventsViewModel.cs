@@ -4,7 +4,6 @@ using System.Windows;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
-using Microsoft.FSharp.Core.CompilationServices;
 using Microsoft.FSharp.Linq;
 using Microsoft.FSharp.Linq.RuntimeHelpers;
 using Microsoft.FSharp.Quotations;

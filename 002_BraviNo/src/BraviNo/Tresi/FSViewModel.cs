@@ -15,7 +15,7 @@ namespace BraviNo.Tresi
     /// change notification.
     /// </summary>
     [Serializable]
-    public class EventsExplorerViewModel : ViewModelBase
+    public partial class EventsExplorerViewModel : ViewModelBase
         {
         ObservableCollection<ConnectionViewModel> tree = null;
         TreeItemViewModel selectedItem = null;
@@ -96,7 +96,7 @@ namespace BraviNo.Tresi
     /// and the commands.
     /// </summary>
     [Serializable]
-    public class RequestEditorViewModel : ViewModelBase, ITabContent
+    public partial class RequestEditorViewModel : ViewModelBase, ITabContent
         {
         string url = null;
         HubInfo hubInfo = null;

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.FSharp.Core;
-using BraviNo.CS.DynamicHubProxyCS;
 using BraviNo.Tresi.CS;
 using ICSharpCode.AvalonEdit.Folding;
 using ICSharpCode.AvalonEdit.Document;
-using ICSharpCode.AvalonEdit.Indentation.CSharp;
 using OxyPlot;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -24,7 +22,7 @@ using BraviNo.Tresi.DataAccess;
 namespace BraviNo.Tresi
 {
     [global::System.Serializable, global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-    public class HubEditorViewModel : ViewModelBase, ITabContent
+    public partial class HubEditorViewModel : ViewModelBase, ITabContent
     {
         internal string url;
         
@@ -338,6 +336,11 @@ namespace BraviNo.Tresi
         internal HubInfo hubInfo;
         internal bool isSelected;
 
+        public HubInfoSelection(HubInfo hubInfo)
+        {
+            this.hubInfo = hubInfo;
+        }
+
         #region Custom
         public bool IsSelected
         {
@@ -416,7 +419,7 @@ namespace BraviNo.Tresi
     }
 
     [global::System.Serializable, global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-    public class AddUrlViewModel : ViewModelBase
+    public partial class AddUrlViewModel : ViewModelBase
     {
         internal Microsoft.FSharp.Core.FSharpOption<ConnectionInfo> conInfo;
         internal string name;

@@ -2,7 +2,7 @@ using System.Windows;
 
 namespace BraviNo.Tresi
 {
-    public static class HttpHeadersEditorView
+    public static partial class HttpHeadersEditorView
     {
         internal sealed class CancelDialogHandler
         {

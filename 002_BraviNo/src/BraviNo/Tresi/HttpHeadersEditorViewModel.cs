@@ -14,7 +14,7 @@ namespace BraviNo.Tresi
     /// </summary>
     [Serializable]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-    public class HttpHeadersEditorViewModel : ViewModelBase
+    public partial class HttpHeadersEditorViewModel : ViewModelBase
     {
         internal string selectionMessage;
         internal HttpHeaderModel selectedHttpHeader;

@@ -323,37 +323,37 @@ namespace BraviNo.Tresi
             // because that is exactly the type of TreeView.SelectedItemChanged and the built
             // delegate is added to that event directly.
             var eventTreeView = (System.Windows.Controls.TreeView)ed.GetChild("EventsTreeView");
-            RuntimeHelpers.CreateEvent<RoutedPropertyChangedEventHandler<Object>, RoutedPropertyChangedEventArgs<Object>>(
+            CommonExtensions.AddToObservable(RuntimeHelpers.CreateEvent<RoutedPropertyChangedEventHandler<Object>, RoutedPropertyChangedEventArgs<Object>>(
                 new EventsTreeSubscriber(eventTreeView),
                 new EventsTreeUnsubscriber(eventTreeView),
                 new EventsTreeHandlerFactory()
-                ).AddToObservable(new EventsTreeSink(ed));
+                ), new EventsTreeSink(ed));
             // The State tree stream follows the same add, remove and factory pattern as the Events
             // tree, with its own sink.
             var stateTreeView = (System.Windows.Controls.TreeView)ed.GetChild("StateTreeView");
-            RuntimeHelpers.CreateEvent<RoutedPropertyChangedEventHandler<Object>, RoutedPropertyChangedEventArgs<Object>>(
+            CommonExtensions.AddToObservable(RuntimeHelpers.CreateEvent<RoutedPropertyChangedEventHandler<Object>, RoutedPropertyChangedEventArgs<Object>>(
                 new StateTreeSubscriber(stateTreeView),
                 new StateTreeUnsubscriber(stateTreeView),
                 new StateTreeHandlerFactory()
-                ).AddToObservable(new StateTreeSink(ed));
+                ), new StateTreeSink(ed));
             // argListBox also binds SelectedItem to SelectedArgument, and that binding is two-way
             // by default for a Selector. A selection change therefore reaches both the view model
             // and this stream. SelectionChanged is raised as well when the binding itself changes
             // the selection, not only on user clicks.
             var argListBox = (System.Windows.Controls.ListBox)ed.GetChild("argListBox");
-            RuntimeHelpers.CreateEvent<SelectionChangedEventHandler, SelectionChangedEventArgs>(
+            CommonExtensions.AddToObservable(RuntimeHelpers.CreateEvent<SelectionChangedEventHandler, SelectionChangedEventArgs>(
                 new ArgListSubscriber(argListBox),
                 new ArgListUnsubscriber(argListBox),
                 new ArgListHandlerFactory()
-                ).AddToObservable(new ArgListSink(ed));
+                ), new ArgListSink(ed));
             // The method tree's sink is the only one that also receives hubInfo and the view
             // model, besides the XamlFile.
             var methodTreeView = (System.Windows.Controls.TreeView)ed.GetChild("MethodTreeView");
-            RuntimeHelpers.CreateEvent<RoutedPropertyChangedEventHandler<Object>, RoutedPropertyChangedEventArgs<Object>>(
+            CommonExtensions.AddToObservable(RuntimeHelpers.CreateEvent<RoutedPropertyChangedEventHandler<Object>, RoutedPropertyChangedEventArgs<Object>>(
                 new MethodTreeSubscriber(methodTreeView),
                 new MethodTreeUnsubscriber(methodTreeView),
                 new MethodTreeHandlerFactory()
-                ).AddToObservable(new MethodTreeSink(hubInfo, viewModel, ed));
+                ), new MethodTreeSink(hubInfo, viewModel, ed));
             // DataContext is assigned only after all four streams are attached, so no selection
             // raised by the bound trees can reach the controls before the handlers exist.
             // Assigning through ViewModelBase relies on HubEditorViewModel deriving from it.

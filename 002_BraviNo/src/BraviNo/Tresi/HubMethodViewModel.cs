@@ -4,7 +4,6 @@ using Bootstrap;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
-using Microsoft.FSharp.Core.CompilationServices;
 using Microsoft.FSharp.Linq;
 using Microsoft.FSharp.Linq.RuntimeHelpers;
 using Microsoft.FSharp.Quotations;
@@ -16,6 +15,12 @@ namespace BraviNo.Tresi
     public class HubMethodViewModel : TreeItemViewModel
     {
         internal FSharpOption<FunctionInfo> info;
+
+        public FunctionInfo FunctionInfo
+        {
+            get { return info == null ? null : info.Value; }
+            set { info = value == null ? null : FSharpOption<FunctionInfo>.Some(value); }
+        }
 
         /// <summary>
         /// Both lookups start from the parent node, not this one. parent.Value throws when this

@@ -7,7 +7,7 @@ namespace BraviNo.Tresi {
     
     
     [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Module)]
-    public static class JsEditorView {
+    public static partial class JsEditorView {
         /// <summary>
         /// Subscribes a handler to the control's Loaded event; paired with LoadedHandlerRemover so
         /// the same delegate instance can be detached later.

@@ -2,7 +2,7 @@ using System;
 using System.Net.Http;
 using System.Windows;
 using System.Windows.Threading;
-using FSharp.Control;
+using FSharpx.Control;
 using Microsoft.FSharp.Core;
 
 namespace BraviNo.Tresi
@@ -18,7 +18,7 @@ namespace BraviNo.Tresi
         internal static IDisposable listen1(Type t, FSharpFunc<object, Unit> callback)
         {
             var subject = cache.Invoke(t);
-            return ObservableExtensions.Subscribe<object>(subject, msg => callback.Invoke(msg));
+            return System.ObservableExtensions.Subscribe<object>(subject, msg => callback.Invoke(msg));
         }
 
         // in effect this is just an alias for .Subscribe except that Type is reflected instead of passed in explicitly

@@ -12,10 +12,8 @@ namespace BraviNo.Tresi
     using Microsoft.FSharp.Collections;
     using Microsoft.FSharp.Core;
     using Microsoft.FSharp.Control;
-    using ViewModelIoC;
     using DataAccess;
     using Newtonsoft.Json;
-    using Xceed.Wpf.AvalonDock;
     using Xceed.Wpf.AvalonDock.Layout;
     using ICSharpCode.AvalonEdit.Document;
     using System.Net.NetworkInformation;
@@ -27,7 +25,7 @@ namespace BraviNo.Tresi
     /// notices.
     /// </summary>
     [Serializable]
-    public class MainWindowViewModel : ViewModelBase
+    public partial class MainWindowViewModel : ViewModelBase
     {
         internal FSharpOption<object> explorer;
 

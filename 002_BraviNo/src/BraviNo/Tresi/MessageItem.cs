@@ -12,6 +12,13 @@ namespace BraviNo.Tresi
         internal string msg;
         internal int counter;
         internal DateTime dt;
+        public MessageItem(int counter, string msg)
+        {
+            this.counter = counter;
+            this.msg = msg;
+            this.dt = DateTime.Now;
+            this.Name = this.DisplayName = "Event " + counter;
+        }
         public int Count { get { return this.counter; } }
         public DateTime Timestamp { get { return this.dt; } }
         public string Text { get { return msg; } }

@@ -19,7 +19,7 @@ namespace BraviNo.Tresi
     /// is true.
     /// </summary>
     [Serializable]
-    public class PerfEditorViewModel : ViewModelBase, ITabContent
+    public partial class PerfEditorViewModel : ViewModelBase, ITabContent
     {
         internal string url;
         internal HubInfo hubInfo;

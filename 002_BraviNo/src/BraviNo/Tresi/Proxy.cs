@@ -6,7 +6,7 @@ namespace BraviNo.Tresi
     /// A Hub Proxy implementation to relay calls to another IHubProxy object that's encapsulated.
     /// </summary> 
     [Serializable]
-    public class Proxy : Microsoft.AspNet.SignalR.Client.IHubProxy
+    public partial class Proxy : Microsoft.AspNet.SignalR.Client.IHubProxy
     {
         #region IHubProxy Members
 
@@ -22,6 +22,10 @@ namespace BraviNo.Tresi
         /// </summary>
         Newtonsoft.Json.Linq.JToken Microsoft.AspNet.SignalR.Client.IHubProxy.this[string name]
         {
+            get
+            {
+                return hub[name];
+            }
             set
             {
                 hub[name] = value;

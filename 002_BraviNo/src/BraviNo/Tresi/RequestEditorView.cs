@@ -7,7 +7,7 @@ using Microsoft.FSharp.Core;
 
 namespace BraviNo.Tresi
 {
-	public static class RequestEditorView
+	public static partial class RequestEditorView
 	{
 		[Serializable]
 		internal sealed class LoadedAttacher : FSharpFunc<RoutedEventHandler, Unit>

@@ -249,6 +249,12 @@ namespace Bootstrap
     /// other threads bypasses this logger.
     /// </summary>
     [System.STAThreadAttribute()]
+    public static void Main()
+    {
+      Launch();
+    }
+
+    [System.STAThreadAttribute()]
     public static void Launch()
     {
       // WPF requires a single-threaded apartment on the UI thread, which is why this launcher is

@@ -4,7 +4,6 @@ using System.Windows;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
-using Microsoft.FSharp.Core.CompilationServices;
 using Microsoft.FSharp.Linq;
 using Microsoft.FSharp.Linq.RuntimeHelpers;
 using Microsoft.FSharp.Quotations;
@@ -43,8 +42,27 @@ namespace BraviNo.Tresi
 
         internal ObservableCollection<TreeItemViewModel> children;
 
+        public TreeItemViewModel()
+        {
+            children = new ObservableCollection<TreeItemViewModel>();
+            textBlockVisibility = Visibility.Visible;
+            editBoxVisibility = Visibility.Collapsed;
+        }
+
+        public ObservableCollection<TreeItemViewModel> Children
+        {
+            get { return children; }
+        }
+
+        public TreeItemViewModel Parent
+        {
+            get { return parent == null ? null : parent.Value; }
+            set { parent = value == null ? null : FSharpOption<TreeItemViewModel>.Some(value); }
+        }
+
         public string Image
         {
+            get { return image; }
             set
             {
                 RaiseAndSetIfChanged<string>(ref image, value, "Image");
@@ -53,6 +71,7 @@ namespace BraviNo.Tresi
 
         public Visibility TextBlockVisibility
         {
+            get { return textBlockVisibility; }
             set
             {
                 // The text block and edit box are always set together, so this setter leaves one
@@ -61,12 +80,12 @@ namespace BraviNo.Tresi
                 switch (value)
                 {
                     case Visibility.Visible:
-                        RaiseAndSetIfChanged<Visibility>(ref textBlockVisibility, Visibility.Visible, "TextBoxVisibility");
+                        RaiseAndSetIfChanged<Visibility>(ref textBlockVisibility, Visibility.Visible, "TextBlockVisibility");
                         RaiseAndSetIfChanged<Visibility>(ref editBoxVisibility, Visibility.Collapsed, "EditBoxVisibility");
                         return;
                     case Visibility.Hidden:
                     case Visibility.Collapsed:
-                        RaiseAndSetIfChanged<Visibility>(ref textBlockVisibility, Visibility.Collapsed, "TextBoxVisibility");
+                        RaiseAndSetIfChanged<Visibility>(ref textBlockVisibility, Visibility.Collapsed, "TextBlockVisibility");
                         RaiseAndSetIfChanged<Visibility>(ref editBoxVisibility, Visibility.Visible, "EditBoxVisibility");
                         return;
                     default:
@@ -77,6 +96,7 @@ namespace BraviNo.Tresi
 
         public string Name
         {
+            get { return name; }
             set
             {
                 RaiseAndSetIfChanged<string>(ref name, value, "Name");
@@ -85,6 +105,7 @@ namespace BraviNo.Tresi
 
         public string DisplayName
         {
+            get { return displayName; }
             set
             {
                 RaiseAndSetIfChanged<string>(ref displayName, value, "DisplayName");
@@ -93,6 +114,7 @@ namespace BraviNo.Tresi
 
         public bool IsExpanded
         {
+            get { return isExpanded; }
             set
             {
                 RaiseAndSetIfChanged<bool>(ref isExpanded, value, "IsExpanded");
@@ -104,6 +126,7 @@ namespace BraviNo.Tresi
 
         public bool IsSelected
         {
+            get { return isSelected; }
             set
             {
                 RaiseAndSetIfChanged<bool>(ref isSelected, value, "IsSelected");
@@ -112,6 +135,7 @@ namespace BraviNo.Tresi
 
         public bool IsVisible
         {
+            get { return isVisible; }
             set
             {
                 RaiseAndSetIfChanged<bool>(ref isVisible, value, "IsVisible");

@@ -17,13 +17,13 @@ namespace BraviNo.Tresi
             httpBuffer.StartMonitor();
             // GET hands the wrapped client a callback built from PrepareThenInspectRequest, while
             // POST below uses InspectThenPrepareRequest; the two run in opposite order.
-            return wrappedClient.Get(url, new Action<IRequest>(new RawHttpPump.PrepareThenInspectRequest(this, prepareRequest).Invoke), isLongRunning);
+            return inspectHttpResponse(wrappedClient.Get(url, new Action<IRequest>(new RawHttpPump.PrepareThenInspectRequest(this, prepareRequest).Invoke), isLongRunning));
         }
 
         Task<IResponse> IHttpClient.Post(string url, Action<IRequest> prepareRequest, IDictionary<string, string> postData, bool isLongRunning)
         {
             httpBuffer.StartMonitor();
-            return wrappedClient.Post(url, new Action<IRequest>(new RawHttpPump.InspectThenPrepareRequest(this, prepareRequest).Invoke), postData, isLongRunning);
+            return inspectHttpResponse(wrappedClient.Post(url, new Action<IRequest>(new RawHttpPump.InspectThenPrepareRequest(this, prepareRequest).Invoke), postData, isLongRunning));
         }
     }
 }

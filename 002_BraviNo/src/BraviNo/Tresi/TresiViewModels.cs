@@ -28,7 +28,6 @@ using BraviNo.Licensing;
 
 using Newtonsoft.Json;
 
-using BraviNo.Validation;
 using System.DirectoryServices.AccountManagement;
 
 namespace BraviNo.Tresi {
@@ -37,7 +36,7 @@ namespace BraviNo.Tresi {
     /// control.
     /// </summary>
     [Serializable]
-    public class JsEditorViewModel : ViewModelBase, ITabContent {
+    public partial class JsEditorViewModel : ViewModelBase, ITabContent {
         internal string name;
         public string Name { 
             get { return name; } 
@@ -93,7 +92,7 @@ namespace BraviNo.Tresi {
     /// for them.
     /// </summary>
     [Serializable]
-    public class AboutViewModel : ViewModelBase {
+    public partial class AboutViewModel : ViewModelBase {
 
         internal bool canUpdate;
         internal string version;
@@ -139,7 +138,7 @@ namespace BraviNo.Tresi {
     /// afterwards.
     /// </summary>
     [Serializable]
-    public class PrettyBoxViewModel : ViewModelBase {
+    public partial class PrettyBoxViewModel : ViewModelBase {
         internal string title;
         internal string msg;
         internal string color;

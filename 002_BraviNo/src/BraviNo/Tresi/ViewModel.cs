@@ -40,7 +40,7 @@ namespace BraviNo.Tresi {
         }
     }
     [Serializable]
-    public class HttpHeaderModel : ViewModelBase {
+    public partial class HttpHeaderModel : ViewModelBase {
         internal DataAccess.HttpHeadersDTO header;
         internal RelayCommand saveCommand;
         internal bool canSave;

@@ -4,14 +4,13 @@ namespace BraviNo.Tresi
     using Microsoft.FSharp.Core;
     using System;
     using System.Windows;
-    using ViewModelIoC;
     using static DataAccess.Proxy;
 
     /// <summary>
     /// Editor state for the web proxy used by the connection.
     /// </summary>
     [Serializable]
-    public class WebProxyEditorViewModel : ViewModelBase
+    public partial class WebProxyEditorViewModel : ViewModelBase
     {
         internal string proxyUrl;
 
