@@ -44,7 +44,7 @@ namespace BraviNo.Tresi.Updater {
         private string _releaseXmlFileName = "Release.xml";
         private string _releaseXmlUrl = "";
         private string _updatesLocalFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Tresi/Updates");
-        private string _updatesUrlBasePath = "http://updates.example/Data/Sites/1/Tresi/Updates/";
+        private string _updatesUrlBasePath = System.Configuration.ConfigurationManager.AppSettings["updatesUrl"] ?? "http://updates.example/Data/Sites/1/Tresi/Updates/";
         private string _versionToProcess = "";
 
         public string BackUpDir {

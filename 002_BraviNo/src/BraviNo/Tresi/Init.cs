@@ -89,8 +89,8 @@ namespace BraviNo.Tresi
             // still use are left alone.
             if (count == 1)
             {
-                cleanupTempFiles();
                 setupAppData();
+                cleanupTempFiles();
 
                 try
                 {
