@@ -88,6 +88,7 @@ namespace BraviNo.Tests
                 Client.invoke("Ping", hub.proxy, new Tuple<string, string>[0]);
                 HubPool.stop(url);
                 Assert.False(HubPool.isConnected(url));
+                WaitFor(() => { lock (log) return log.Any(l => l.ToString().Contains("Connected -> Disconnected")); });
             }
             var lines = log.Select(l => l.ToString()).ToList();
             Assert.Contains(lines, l => l.Contains("Connecting -> Connected"));
