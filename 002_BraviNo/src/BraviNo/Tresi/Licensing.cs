@@ -84,7 +84,7 @@ namespace BraviNo.Tresi
             return Tuple.Create(true, "The license is valid.");
         }
 
-        static readonly IBraviNoLicense FreeEvaluation = new FreeEvaluationLicense();
+        static IBraviNoLicense FreeEvaluation => new FreeEvaluationLicense();
 
         sealed class FreeEvaluationLicense : IBraviNoLicense
         {

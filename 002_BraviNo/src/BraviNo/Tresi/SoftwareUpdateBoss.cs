@@ -123,9 +123,10 @@ namespace BraviNo.Tresi
                 return Tuple.Create(false, "Unable to install update.  Please close other instances of Tresi.exe");
 
             var fileName = Path.Combine(CommonUtils.exePath, "Install.log");
-            // Removes any earlier log so the fresh writer starts empty.
+            // Removes any earlier log so the fresh log starts empty; each step is appended to it
+            // without keeping the file open, so a restore can overwrite it.
             CommonUtils.fileDeleteForced(fileName);
-            var logWriter = File.CreateText(fileName);
+            log = (Action<string>)(line => File.AppendAllText(fileName, line + Environment.NewLine)) + log;
             var success = false;
             log.Invoke("Creating a backup...");
             updateMgr.BackupCurrentFiles(log);
