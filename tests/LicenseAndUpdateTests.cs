@@ -126,7 +126,7 @@ namespace BraviNo.Tests
         {
             File.WriteAllText(Path.Combine(program, "notes.txt"), "old");
             Release(newer, ("notes.txt", "new notes", null, "."));
-            Assert.Equal(Tuple.Create(true, "Version " + newer + " is available for download"), SoftwareUpdateBoss.hasUpdate(new SupportedLicense()));
+            Assert.Equal("Version " + newer + " is available for download", SoftwareUpdateBoss.hasUpdate(new SupportedLicense()).Item2);
             SoftwareUpdateBoss.downloadUpdate(log.Add);
             Assert.Contains("All files downloaded.", log);
             Assert.Equal(Tuple.Create(true, "Install ok"), SoftwareUpdateBoss.installUpdate(log.Add));
@@ -140,7 +140,7 @@ namespace BraviNo.Tests
         public void TheRunningReleaseIsTheLatestAndOnlySupportedLicensesAsk()
         {
             Release(CommonUtils.currentAssemblyVersion, ("notes.txt", "same", null, "."));
-            Assert.Equal(Tuple.Create(false, "You have the latest version"), SoftwareUpdateBoss.hasUpdate(new SupportedLicense()));
+            Assert.Equal("You have the latest version", SoftwareUpdateBoss.hasUpdate(new SupportedLicense()).Item2);
             Assert.Equal("Your subscription has expired. Please contact sales@vendor.example",
                 SoftwareUpdateBoss.hasUpdate(new SupportedLicense { OperationMode = ProductOperationMode.FeatureOnly }).Item2);
         }

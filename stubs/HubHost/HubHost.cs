@@ -42,8 +42,28 @@ namespace BraviNo.Stubs
 
         sealed class Connection
         {
-            public readonly BlockingCollection<JToken> Outbox = new BlockingCollection<JToken>();
+            readonly ConcurrentQueue<JToken> outbox = new ConcurrentQueue<JToken>();
+            readonly SemaphoreSlim waiting = new SemaphoreSlim(0);
             public int MessageId;
+
+            public void Add(JToken message)
+            {
+                outbox.Enqueue(message);
+                waiting.Release();
+            }
+
+            /// <summary>
+            /// The queued messages, waiting up to timeout for the first without holding a thread.
+            /// </summary>
+            public async Task<JArray> Take(int timeout)
+            {
+                var messages = new JArray();
+                if (await waiting.WaitAsync(timeout).ConfigureAwait(false))
+                    do
+                        if (outbox.TryDequeue(out var message)) messages.Add(message);
+                    while (waiting.Wait(0));
+                return messages;
+            }
         }
 
         public const string HubName = "testHub";
@@ -68,7 +88,7 @@ namespace BraviNo.Stubs
                 Run = c =>
                 {
                     for (int i = 1; i <= c.Args[1].Value<int>(); i++)
-                        c.Caller.Outbox.Add(new JObject { ["H"] = HubName, ["M"] = "notified", ["A"] = new JArray(c.Args[0], i) });
+                        c.Caller.Add(new JObject { ["H"] = HubName, ["M"] = "notified", ["A"] = new JArray(c.Args[0], i) });
                     return c.Args[1];
                 }
             },
@@ -100,24 +120,24 @@ namespace BraviNo.Stubs
             listener.Close();
         }
 
-        void accept()
+        async Task accept()
         {
             while (listener.IsListening)
             {
                 HttpListenerContext ctx;
                 try
                 {
-                    ctx = listener.GetContext();
+                    ctx = await listener.GetContextAsync().ConfigureAwait(false);
                 }
                 catch (Exception)
                 {
                     return;
                 }
-                Task.Run(() => handle(ctx));
+                handle(ctx);
             }
         }
 
-        void handle(HttpListenerContext ctx)
+        async void handle(HttpListenerContext ctx)
         {
             try
             {
@@ -158,12 +178,7 @@ namespace BraviNo.Stubs
                         return;
                     case "poll":
                     case "reconnect":
-                        var messages = new JArray();
-                        if (con.Outbox.TryTake(out var first, 5000))
-                        {
-                            messages.Add(first);
-                            while (con.Outbox.TryTake(out var next)) messages.Add(next);
-                        }
+                        var messages = await con.Take(5000).ConfigureAwait(false);
                         reply(ctx, new JObject { ["C"] = Interlocked.Increment(ref con.MessageId).ToString(), ["M"] = messages }.ToString(Formatting.None));
                         return;
                     case "send":
@@ -243,6 +258,7 @@ namespace BraviNo.Stubs
         {
             var bytes = Encoding.UTF8.GetBytes(text);
             ctx.Response.ContentType = contentType;
+            ctx.Response.KeepAlive = false;
             ctx.Response.ContentLength64 = bytes.Length;
             ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
             ctx.Response.Close();

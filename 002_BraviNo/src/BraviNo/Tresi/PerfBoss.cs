@@ -62,8 +62,13 @@ namespace BraviNo.Tresi
             cancel.CancelAfter(TimeSpan.FromSeconds(setup.TestDurationInSec));
             var token = cancel.Token;
             stat.StartWatch();
-            Task.Run(() => run(setup, mode, token));
+            thread(() => run(setup, mode, token));
         }
+
+        /// <summary>
+        /// Agents block while they wait, so each runs on a thread of its own.
+        /// </summary>
+        static Task thread(Action work) => Task.Factory.StartNew(work, TaskCreationOptions.LongRunning);
 
         public void stop()
         {
@@ -73,23 +78,23 @@ namespace BraviNo.Tresi
         void run(PerfSetup setup, PerfLoadMode mode, CancellationToken token)
         {
             var workers = new List<Task>();
-            var ticker = Task.Run(() => tick(token));
+            var ticker = thread(() => tick(token));
             try
             {
                 switch (mode)
                 {
                     case PerfLoadMode.Constant:
-                        for (int i = 0; i < setup.AgentCount; i++) workers.Add(Task.Run(() => agent(setup.InvokeIntervalMsec, token)));
+                        for (int i = 0; i < setup.AgentCount; i++) workers.Add(thread(() => agent(setup.InvokeIntervalMsec, token)));
                         break;
                     case PerfLoadMode.Incrementing:
                         for (int i = 0; i < setup.AgentCount && !token.IsCancellationRequested; i++)
                         {
-                            workers.Add(Task.Run(() => agent(setup.InvokeIntervalMsec, token)));
+                            workers.Add(thread(() => agent(setup.InvokeIntervalMsec, token)));
                             token.WaitHandle.WaitOne(setup.AgentCreationIntervalInMsec);
                         }
                         break;
                     case PerfLoadMode.Burst:
-                        workers.Add(Task.Run(() => burst(setup, token)));
+                        workers.Add(thread(() => burst(setup, token)));
                         break;
                 }
                 Task.WaitAll(workers.ToArray());
@@ -112,12 +117,12 @@ namespace BraviNo.Tresi
             }
         }
 
-        HubConnection connect(out IHubProxy proxy)
+        HubConnection connect(out IHubProxy proxy, CancellationToken token)
         {
             var con = new HubConnection(url, false);
             proxy = con.CreateHubProxy(hubName);
             lock (agents) agents.Add(con);
-            con.Start().Wait();
+            con.Start().Wait(token);
             return con;
         }
 
@@ -129,17 +134,17 @@ namespace BraviNo.Tresi
             IHubProxy proxy;
             try
             {
-                connect(out proxy);
+                connect(out proxy, token);
             }
             catch (Exception ex)
             {
-                error(ex);
+                if (!token.IsCancellationRequested) error(ex);
                 return;
             }
             lock (sync) stat.AgentCount += 1;
             while (!token.IsCancellationRequested)
             {
-                invoke(proxy);
+                invoke(proxy, token);
                 token.WaitHandle.WaitOne(invokeIntervalMsec);
             }
         }
@@ -154,30 +159,35 @@ namespace BraviNo.Tresi
             {
                 try
                 {
-                    connect(out var proxy);
+                    connect(out var proxy, token);
                     proxies.Add(proxy);
                     lock (sync) stat.AgentCount += 1;
                 }
                 catch (Exception ex)
                 {
-                    error(ex);
+                    if (!token.IsCancellationRequested) error(ex);
                 }
             }
             var burstEnd = Stopwatch.StartNew();
             while (!token.IsCancellationRequested && burstEnd.Elapsed.TotalSeconds < setup.BurstDurationInSec)
             {
-                Task.WaitAll(proxies.Select(p => Task.Run(() => invoke(p))).ToArray());
+                Task.WaitAll(proxies.Select(p => thread(() => invoke(p, token))).ToArray());
                 token.WaitHandle.WaitOne(setup.BurstIntervalInMsec);
             }
         }
 
-        void invoke(IHubProxy proxy)
+        /// <summary>
+        /// One call; a call still waiting when the test ends is dropped, not counted.
+        /// </summary>
+        void invoke(IHubProxy proxy, CancellationToken token)
         {
             var watch = Stopwatch.StartNew();
             try
             {
                 var args = scripts().Select(s => ScriptRun.execute(s.Item1, s.Item2)).ToArray();
-                var result = proxy.Invoke<object>(method, args).Result;
+                var call = proxy.Invoke<object>(method, args);
+                call.Wait(token);
+                var result = call.Result;
                 var elapsed = watch.Elapsed.TotalMilliseconds;
                 long sent = JsonConvert.SerializeObject(args).Length, received = JsonConvert.SerializeObject(result).Length;
                 lock (sync)
@@ -192,6 +202,9 @@ namespace BraviNo.Tresi
                     stat.TotalBytesReceived += received;
                     bytesLastSecond += received;
                 }
+            }
+            catch (OperationCanceledException) when (token.IsCancellationRequested)
+            {
             }
             catch (Exception ex)
             {
