@@ -139,16 +139,21 @@ namespace BraviNo.Tresi
             editor.GetChild("tabbedContent").Visibility = invocation ? Visibility.Collapsed : Visibility.Visible;
         }
 
+        /// <summary>
+        /// Shows text in the data document.
+        /// </summary>
+        static void showData(FSharpx.TypeProviders.XamlProvider.XamlFile editor, string text)
+        {
+            showInvocation(editor, false);
+            viewModel(editor).doc.Text = text;
+            viewModel(editor).OnPropertyChanged("Document");
+        }
+
         internal sealed partial class EventsTreeSink
         {
             public override Unit Invoke(RoutedPropertyChangedEventArgs<object> args)
             {
-                if (args.NewValue is MessageItem msg)
-                {
-                    showInvocation(editor, false);
-                    viewModel(editor).doc.Text = msg.Text;
-                    viewModel(editor).OnPropertyChanged("Document");
-                }
+                if (args.NewValue is MessageItem msg) showData(editor, msg.Text);
                 return null;
             }
         }
@@ -157,12 +162,7 @@ namespace BraviNo.Tresi
         {
             public override Unit Invoke(RoutedPropertyChangedEventArgs<object> args)
             {
-                if (args.NewValue is HubStateVar state)
-                {
-                    showInvocation(editor, false);
-                    viewModel(editor).doc.Text = state.JsonValue;
-                    viewModel(editor).OnPropertyChanged("Document");
-                }
+                if (args.NewValue is HubStateVar state) showData(editor, state.JsonValue);
                 return null;
             }
         }
