@@ -112,7 +112,7 @@ namespace BraviNo.Tests
             {
                 var hub = ConnectedHub();
                 Assert.Equal(2L, Convert.ToInt64(Client.invoke("Notify", hub.proxy, new[] { Tuple.Create("'hello'", "message"), Tuple.Create("2", "times") })));
-                WaitFor(() => clientCalls.Count == 2 && responses.Any(r => r.RequestMessage.RequestUri.AbsolutePath.EndsWith("/send")));
+                WaitFor(() => { lock (clientCalls) lock (responses) return clientCalls.Count == 2 && responses.Any(r => r.RequestMessage.RequestUri.AbsolutePath.EndsWith("/send")); });
                 HubPool.stop(HubPool.getLastActiveConnection().url);
             }
             Assert.Contains(requests, r => r.RequestUri.AbsolutePath.EndsWith("/send") && r.Method == HttpMethod.Post);

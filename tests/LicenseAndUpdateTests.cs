@@ -126,7 +126,8 @@ namespace BraviNo.Tests
         {
             File.WriteAllText(Path.Combine(program, "notes.txt"), "old");
             Release(newer, ("notes.txt", "new notes", null, "."));
-            Assert.Equal("Version " + newer + " is available for download", SoftwareUpdateBoss.hasUpdate(new SupportedLicense()).Item2);
+            var offer = SoftwareUpdateBoss.hasUpdate(new SupportedLicense()).Item2;
+            Assert.True(offer == "Version " + newer + " is available for download", offer);
             SoftwareUpdateBoss.downloadUpdate(log.Add);
             Assert.Contains("All files downloaded.", log);
             Assert.Equal(Tuple.Create(true, "Install ok"), SoftwareUpdateBoss.installUpdate(log.Add));

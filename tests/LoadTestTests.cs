@@ -43,7 +43,7 @@ namespace BraviNo.Tests
         public void AnIncrementingLoadEndsWithTheAgentsItWasSetTo()
         {
             var boss = Boss("Ping");
-            boss.start(Setup(4, 3), PerfLoadMode.Incrementing);
+            boss.start(Setup(4, 8), PerfLoadMode.Incrementing);
             WaitForEnd(boss, 30);
             Assert.Equal(4, boss.Stat.AgentCount);
             Assert.Equal(0, boss.Stat.TotalErrors);
@@ -67,7 +67,7 @@ namespace BraviNo.Tests
             boss.start(Setup(2, 60), PerfLoadMode.Constant);
             Thread.Sleep(1000);
             boss.stop();
-            WaitForEnd(boss, 10);
+            WaitForEnd(boss, 20);
             Assert.True(boss.Stat.TestDuration.TotalSeconds < 20);
         }
 

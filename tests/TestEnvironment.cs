@@ -27,6 +27,9 @@ namespace BraviNo.Tests
 
         static TestEnvironment()
         {
+            // The clients, the host stand-in and the load-test agents all wait on one process's
+            // thread pool here; Mono grows it slowly from the core count.
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
             Tresi.DataAccess.Store.folder = Path.Combine(Path.GetTempPath(), "tresi-tests-" + Guid.NewGuid());
             Init.setupAppData();
         }

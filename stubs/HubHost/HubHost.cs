@@ -53,6 +53,11 @@ namespace BraviNo.Stubs
             }
 
             /// <summary>
+            /// Ends a waiting poll at once.
+            /// </summary>
+            public void Wake() => waiting.Release();
+
+            /// <summary>
             /// The queued messages, waiting up to timeout for the first without holding a thread.
             /// </summary>
             public async Task<JArray> Take(int timeout)
@@ -187,6 +192,7 @@ namespace BraviNo.Stubs
                         return;
                     case "abort":
                         connections.TryRemove(query["connectionToken"], out _);
+                        con.Wake();
                         reply(ctx, "");
                         return;
                 }

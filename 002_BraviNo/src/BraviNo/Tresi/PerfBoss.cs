@@ -108,7 +108,7 @@ namespace BraviNo.Tresi
             {
                 lock (agents)
                 {
-                    foreach (var a in agents) a.Stop();
+                    Task.WaitAll(agents.Select(a => thread(() => a.Stop(TimeSpan.FromSeconds(5)))).ToArray());
                     agents.Clear();
                 }
                 stat.StopWatch();
