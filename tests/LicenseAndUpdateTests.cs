@@ -16,6 +16,11 @@ namespace BraviNo.Tests
 {
     public class LicenseTests
     {
+        public LicenseTests()
+        {
+            TestEnvironment.Ready();
+        }
+
         [Fact]
         public void WithoutAVendorSignedLicenseTheFreeEvaluationIsInForce()
         {
@@ -72,6 +77,7 @@ namespace BraviNo.Tests
 
         public UpdateTests()
         {
+            TestEnvironment.Ready();
             CommonUtils.exePath = program;
             server.Prefixes.Add("http://127.0.0.1:18765/updates/");
             server.Start();
