@@ -31,7 +31,7 @@ namespace BraviNo.Tests
             boss.start(Setup(3, 6), PerfLoadMode.Constant);
             Assert.True(boss.isTestActive);
             WaitForEnd(boss, 30);
-            var stat = boss.Stat;
+            var stat = boss.stat;
             Assert.Equal(3, stat.AgentCount);
             Assert.True(stat.TotalResp > 6, "responses: " + stat.TotalResp);
             Assert.Equal(0, stat.TotalErrors);
@@ -45,8 +45,8 @@ namespace BraviNo.Tests
             var boss = Boss("Ping");
             boss.start(Setup(4, 8), PerfLoadMode.Incrementing);
             WaitForEnd(boss, 30);
-            Assert.Equal(4, boss.Stat.AgentCount);
-            Assert.Equal(0, boss.Stat.TotalErrors);
+            Assert.Equal(4, boss.stat.AgentCount);
+            Assert.Equal(0, boss.stat.TotalErrors);
         }
 
         [Fact]
@@ -55,9 +55,9 @@ namespace BraviNo.Tests
             var boss = Boss("Fail", Tuple.Create("'disk full'", "reason"));
             boss.start(Setup(2, 1), PerfLoadMode.Burst);
             WaitForEnd(boss, 30);
-            Assert.True(boss.Stat.TotalErrors > 0);
-            Assert.Equal(0, boss.Stat.TotalResp);
-            Assert.Equal(boss.Stat.TotalErrors, File.ReadAllLines(boss.errorFile).Count(l => l.Contains("disk full")));
+            Assert.True(boss.stat.TotalErrors > 0);
+            Assert.Equal(0, boss.stat.TotalResp);
+            Assert.Equal(boss.stat.TotalErrors, File.ReadAllLines(boss.errorFile).Count(l => l.Contains("disk full")));
         }
 
         [Fact]
@@ -68,7 +68,7 @@ namespace BraviNo.Tests
             Thread.Sleep(1000);
             boss.stop();
             WaitForEnd(boss, 20);
-            Assert.True(boss.Stat.TestDuration.TotalSeconds < 20);
+            Assert.True(boss.stat.TestDuration.TotalSeconds < 20);
         }
 
         [Fact]

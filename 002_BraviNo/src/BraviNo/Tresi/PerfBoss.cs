@@ -43,8 +43,6 @@ namespace BraviNo.Tresi
             this.errorFile = errorFile;
         }
 
-        public PerfStat Stat => stat;
-
         /// <summary>
         /// Starts the test in the background; it ends after the setup's duration or at stop().
         /// </summary>
