@@ -1,6 +1,7 @@
 // Stand-in for AvalonDock's layout model (Xceed.Wpf.AvalonDock.Layout), which no registry here
 // serves: a document pane is a group of content items, one of them selected.
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 
 namespace Xceed.Wpf.AvalonDock.Layout
 {
@@ -16,9 +17,24 @@ namespace Xceed.Wpf.AvalonDock.Layout
         public ObservableCollection<T> Children { get; } = new ObservableCollection<T>();
     }
 
-    public class LayoutDocumentPane : LayoutGroup<LayoutContent>
+    /// <summary>
+    /// A content item added is the one selected; the change of selection is told to bindings.
+    /// </summary>
+    public class LayoutDocumentPane : LayoutGroup<LayoutContent>, INotifyPropertyChanged
     {
-        public LayoutContent SelectedContent { get; set; }
+        LayoutContent selectedContent;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public LayoutContent SelectedContent
+        {
+            get { return selectedContent; }
+            set
+            {
+                selectedContent = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("SelectedContent"));
+            }
+        }
 
         public LayoutDocumentPane()
         {

@@ -122,11 +122,13 @@ namespace Bootstrap
     internal static bool PumpRequest(RawHttp @this, Unit unitVar0){
       RawHttp x = @this;
       bool bRes;
-      if (x.ringReq.Count > 0)
+      IRequest[] taken;
+      lock (x.ringReq) taken = x.ringReq.Count > 0 ? x.ringReq.Dequeue(1) : null;
+      if (taken != null)
       {
           // Takes one item. The cast below throws if a request other than
           // HttpRequestMessageWrapper was queued.
-          IRequest ireq = x.ringReq.Dequeue(1)[0];
+          IRequest ireq = taken[0];
           HttpRequestMessageWrapper req = (HttpRequestMessageWrapper)ireq;
           HttpRequestMessage hmsg = x.getHttpRequestMessage.Invoke(req);
           ((FSharpx.Control.ReplaySubject<object>)Logger.cache.Invoke(typeof(HttpRequestMessage))).OnNext(hmsg);
@@ -150,9 +152,11 @@ namespace Bootstrap
       
             RawHttp x = @this;
             bool bRes;
-            if (x.ringResp.Count > 0)
+            IResponse[] taken;
+            lock (x.ringResp) taken = x.ringResp.Count > 0 ? x.ringResp.Dequeue(1) : null;
+            if (taken != null)
             {
-                IResponse iresp = x.ringResp.Dequeue(1)[0];
+                IResponse iresp = taken[0];
                 HttpResponseMessageWrapper resp = (HttpResponseMessageWrapper)iresp;
                 HttpResponseMessage hmsg = x.getHttpResponseMessage.Invoke(resp);
                 ((FSharpx.Control.ReplaySubject<object>)Logger.cache.Invoke(typeof(HttpResponseMessage))).OnNext(hmsg);

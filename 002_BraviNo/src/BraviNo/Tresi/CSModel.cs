@@ -177,6 +177,22 @@ namespace BraviNo.Tresi
             };
 
         /// <summary>
+        /// Each plot shows a line over its list.
+        /// </summary>
+        public AvePlot()
+            {
+            aveLifeTimePlotModel.Series.Add(lineOver(aveLifetimePoints, "Lifetime"));
+            aveQueueTimePlotModel.Series.Add(lineOver(aveQueuetimePoints, "Queue time"));
+            }
+
+        /// <summary>
+        /// A line over a list of time points; it reads the list again whenever its plot is
+        /// invalidated with true.
+        /// </summary>
+        internal static LineSeries lineOver(List<DatePoint> points, string title) =>
+            new LineSeries { Title = title, ItemsSource = points, Mapping = p => new DataPoint(DateTimeAxis.ToDouble(((DatePoint)p).dt), ((DatePoint)p).value) };
+
+        /// <summary>
         /// Invalidating with true makes OxyPlot re-read the series data, so the new point shows on
         /// the next render.
         /// </summary>
@@ -189,6 +205,7 @@ namespace BraviNo.Tresi
         public void AddAveQueuetimePoint(DatePoint p)
             {
             aveQueuetimePoints.Add(p);
+            aveQueueTimePlotModel.InvalidatePlot(true);
             }
 
         /// <summary>
@@ -417,6 +434,18 @@ namespace BraviNo.Tresi
                                 }
                         }
             };
+
+        /// <summary>
+        /// The counters plot shows a line each for created, aborted and failed; the size plot the
+        /// size against the agent count.
+        /// </summary>
+        public RatesPlot()
+            {
+            perfCounterPlotModel.Series.Add(AvePlot.lineOver(createdPerSecPoints, "Created"));
+            perfCounterPlotModel.Series.Add(AvePlot.lineOver(abortedPerSecPoints, "Aborted"));
+            perfCounterPlotModel.Series.Add(AvePlot.lineOver(failedPerSecPoints, "Failed"));
+            sizePlotModel.Series.Add(new LineSeries { Title = "Size", ItemsSource = sizePerAgentCountPoints, Mapping = p => new DataPoint(((XyPoint)p).xValue, ((XyPoint)p).yValue) });
+            }
 
         /// <summary>
         /// Only this add invalidates the counters plot, so the created, aborted and failed points

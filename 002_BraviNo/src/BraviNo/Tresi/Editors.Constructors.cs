@@ -63,7 +63,7 @@ namespace BraviNo.Tresi
         public CookieEditorViewModel()
         {
             initializationStage = 1;
-            cookies = new ObservableCollection<CookieModel>(dao.allCookies.Select(c => new CookieModel(c)));
+            cookies = new ObservableCollection<CookieModel>(dao.allCookies.Select(c => new CookieModel(c, saveAll)));
             newCookieCommand = new RelayCommand(_ => newCookie(), _ => hasNameAndValue);
             deleteSelectedCommand = new RelayCommand(_ =>
             {
@@ -78,7 +78,7 @@ namespace BraviNo.Tresi
         internal void newCookie()
         {
             var dto = new CookieDTO { Name = name.Trim(), Value = value.Trim(), Domain = domain ?? "", Path = string.IsNullOrWhiteSpace(path) ? "/" : path };
-            cookies.Add(new CookieModel(dto));
+            cookies.Add(new CookieModel(dto, saveAll));
             CanSaveAll = true;
             var url = HubPool.getLastActiveConnection().url;
             var host = string.IsNullOrWhiteSpace(url) ? "localhost" : new Uri(url).Host;
@@ -98,11 +98,11 @@ namespace BraviNo.Tresi
 
     public partial class CookieModel
     {
-        public CookieModel(CookieDTO cookie)
+        public CookieModel(CookieDTO cookie, Action saveAll)
         {
             initializationStage = 1;
             cook = cookie;
-            saveCommand = new RelayCommand(_ => { }, _ => canSave);
+            saveCommand = new RelayCommand(_ => saveAll(), _ => canSave);
         }
     }
 

@@ -79,9 +79,9 @@ namespace BraviNo.Tresi
                     }
                 }
 
-            // remove any prior project sub tree equal to the new one
-            var found = tree.FirstOrDefault(t => Equals(t, con));
-            // Because the match uses Equals, loading the same connection again replaces its node
+            // remove any prior project sub tree of the same url
+            var found = tree.FirstOrDefault(t => t.Name == con.Name);
+            // Because the match is by URL, loading the same connection again replaces its node
             // instead of adding a duplicate.
             if (found != null)
                 tree.Remove(found);

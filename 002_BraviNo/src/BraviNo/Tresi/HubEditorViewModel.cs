@@ -10,7 +10,6 @@ using Microsoft.FSharp.Core;
 using Newtonsoft.Json;
 using OxyPlot;
 using OxyPlot.Axes;
-using OxyPlot.Series;
 
 namespace BraviNo.Tresi
 {
@@ -38,7 +37,7 @@ namespace BraviNo.Tresi
             plot = new PlotModel { Title = hubInfo.hubName };
             plot.Axes.Add(new DateTimeAxis { Position = AxisPosition.Bottom, StringFormat = "HH:mm:ss" });
             plot.Axes.Add(new LinearAxis { Position = AxisPosition.Left, Minimum = 0, Maximum = 60, IsAxisVisible = false });
-            plot.Series.Add(new LineSeries { ItemsSource = timelinePoints, Mapping = p => new DataPoint(DateTimeAxis.ToDouble(((DatePoint)p).dt), ((DatePoint)p).value) });
+            plot.Series.Add(AvePlot.lineOver(timelinePoints, null));
             foldingUpdateTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
             messageDownArrowBuilder = getMessageDownArrow();
             messageUpArrowBuilder = getMessageUpArrow();
@@ -193,8 +192,7 @@ namespace BraviNo.Tresi
                     vm.reqArgs.Add(new Argument(func != null && i < func.args.Length ? func.args[i] : "arg" + (i + 1), values[i].ToString(Formatting.Indented)));
                 vm.SelectedArgument = vm.reqArgs.FirstOrDefault();
                 vm.respDoc.Text = item.result == null ? "" : JsonConvert.SerializeObject(item.result, Formatting.Indented);
-                var respEditor = editor.GetChild("responseDoc");
-                respEditor.GetType().GetProperty("Document")?.SetValue(respEditor, vm.respDoc);
+                ((ICSharpCode.AvalonEdit.TextEditor)editor.GetChild("responseDoc")).Document = vm.respDoc;
                 return null;
             }
         }

@@ -109,7 +109,9 @@ namespace BraviNo.Tresi
         public static void start(string url)
         {
             var con = getConnection(url);
-            con.Connection.Start(new TresiHttpClient2()).Wait();
+            var client = new TresiHttpClient2();
+            con.Connection.Closed += () => client.httpBuffer.canContinue = false;
+            con.Connection.Start(client).Wait();
             lastActive = con;
         }
 
@@ -279,15 +281,9 @@ namespace BraviNo.Tresi
             lock (ringResp) ringResp.Enqueue(resp);
         }
 
-        internal bool read1Request()
-        {
-            lock (ringReq) return RawHttpPump.PumpRequest(this, null);
-        }
+        internal bool read1Request() => RawHttpPump.PumpRequest(this, null);
 
-        internal bool read1Response()
-        {
-            lock (ringResp) return RawHttpPump.PumpResponse(this, null);
-        }
+        internal bool read1Response() => RawHttpPump.PumpResponse(this, null);
 
         /// <summary>
         /// Starts the pump on a background thread, once.

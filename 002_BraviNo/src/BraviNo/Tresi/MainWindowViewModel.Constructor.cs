@@ -103,7 +103,7 @@ namespace BraviNo.Tresi
 
         /// <summary>
         /// Shows a settings dialog; on OK its view model saves, and the active connection is made
-        /// again when the user asked for it.
+        /// again in the background when the user asked for it.
         /// </summary>
         void editSettings(Window dialog)
         {
@@ -111,7 +111,17 @@ namespace BraviNo.Tresi
             var vm = (ISettingsEditor)dialog.DataContext;
             vm.save();
             var url = HubPool.getLastActiveConnection().url;
-            if (vm.restart && !string.IsNullOrWhiteSpace(url)) HubPool.restart(url);
+            if (vm.restart && !string.IsNullOrWhiteSpace(url)) Task.Run(() =>
+            {
+                try
+                {
+                    HubPool.restart(url);
+                }
+                catch (Exception ex)
+                {
+                    Logger.log(Log.NewError2(ex.GetBaseException().Message));
+                }
+            });
         }
 
         /// <summary>

@@ -115,9 +115,12 @@ namespace BraviNo.Tresi
             }
         }
 
+        /// <summary>
+        /// An agent connects as Tresi's connection does, with the stored settings.
+        /// </summary>
         HubConnection connect(out IHubProxy proxy, CancellationToken token)
         {
-            var con = new HubConnection(url, false);
+            var con = new HubCon(url, HubPool.getConnection(url)?.ConnectionInfo.reqHeaders);
             proxy = con.CreateHubProxy(hubName);
             lock (agents) agents.Add(con);
             con.Start().Wait(token);

@@ -249,17 +249,17 @@ namespace Bootstrap
     /// other threads bypasses this logger.
     /// </summary>
     [System.STAThreadAttribute()]
-    public static void Main()
-    {
-      Launch();
-    }
-
-    [System.STAThreadAttribute()]
     public static void Launch()
     {
       // WPF requires a single-threaded apartment on the UI thread, which is why this launcher is
       // marked STAThread; Application creation fails without it.
       global::Bootstrap.AppLauncher.ExitCode = global::BraviNo.Tresi.Start.Main<string[]>(global::System.Environment.GetCommandLineArgs());
+    }
+
+    [System.STAThreadAttribute()]
+    public static void Main()
+    {
+      Launch();
     }
   }
 }

@@ -33,7 +33,8 @@ namespace BraviNo.Tresi
     }
 
     /// <summary>
-    /// A command that runs a delegate; it raises its own CanExecuteChanged when told to.
+    /// A command that runs a delegate; WPF re-reads CanExecute on every input, and when the
+    /// command is told that its predicate's input changed.
     /// </summary>
     [Serializable]
     public class RelayCommand : ICommand
@@ -49,14 +50,20 @@ namespace BraviNo.Tresi
             this.canExecute = canExecute;
         }
 
-        [field: NonSerialized]
-        public event EventHandler CanExecuteChanged;
+        [NonSerialized]
+        EventHandler canExecuteChanged;
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { canExecuteChanged += value; CommandManager.RequerySuggested += value; }
+            remove { canExecuteChanged -= value; CommandManager.RequerySuggested -= value; }
+        }
 
         public bool CanExecute(object parameter) => canExecute == null || canExecute(parameter);
 
         public void Execute(object parameter) => execute(parameter);
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        public void RaiseCanExecuteChanged() => canExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     /// <summary>

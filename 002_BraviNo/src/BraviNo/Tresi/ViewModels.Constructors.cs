@@ -235,7 +235,7 @@ namespace BraviNo.Tresi
 
         IDisposable plotSubscription;
 
-        void addPoint(DatePointPlotMessage m)
+        internal void addPoint(DatePointPlotMessage m)
         {
             if (perfBoss.isTestActive) switch (m)
             {

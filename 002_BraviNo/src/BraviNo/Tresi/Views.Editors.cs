@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using ICSharpCode.AvalonEdit.Editing;
+using ICSharpCode.AvalonEdit;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core.CompilerServices;
 
@@ -66,6 +66,7 @@ namespace BraviNo.Tresi
         {
             var vm = new RequestEditorViewModel(url, hubInfo, funcInfo);
             var ed = Dialogs.load(@"<UserControl NAMESPACES>
+  <UserControl.Resources><BooleanToVisibilityConverter x:Key=""boolToVis"" /></UserControl.Resources>
   <DockPanel>
     <ToolBar DockPanel.Dock=""Top"">
       <Button Content=""Run (F5)"" Command=""{Binding RunCommand}"" />
@@ -93,10 +94,9 @@ namespace BraviNo.Tresi
       </DockPanel>
     </Grid>
   </DockPanel>
-  <UserControl.Resources><BooleanToVisibilityConverter x:Key=""boolToVis"" /></UserControl.Resources>
 </UserControl>");
             var root = (UserControl)ed.Root;
-            var area = (TextArea)ed.GetChild("response").GetType().GetProperty("TextArea").GetValue(ed.GetChild("response"));
+            var area = ((TextEditor)ed.GetChild("response")).TextArea;
             CommonExtensions.AddToObservable(RuntimeHelpers.CreateEvent<RoutedEventHandler, RoutedEventArgs>(
                 new LoadedAttacher(root), new LoadedDetacher(root), new RoutedEventHandlerFactory()), new FoldingReinstaller(vm, area));
             root.DataContext = vm;
@@ -119,7 +119,7 @@ namespace BraviNo.Tresi
   </DockPanel>
 </UserControl>");
             var root = (UserControl)ed.Root;
-            var area = (TextArea)ed.GetChild("script").GetType().GetProperty("TextArea").GetValue(ed.GetChild("script"));
+            var area = ((TextEditor)ed.GetChild("script")).TextArea;
             CommonExtensions.AddToObservable(RuntimeHelpers.CreateEvent<RoutedEventHandler, RoutedEventArgs>(
                 new LoadedHandlerAdder(root), new LoadedHandlerRemover(root), new RoutedHandlerFactory()), new FoldingInstaller(vm, area));
             root.DataContext = vm;

@@ -13,7 +13,7 @@ namespace BraviNo.Tresi
     /// </summary>
     internal static class Dialogs
     {
-        internal const string Namespaces = @"xmlns=""http://schemas.microsoft.com/winfx/2006/xaml/presentation"" xmlns:x=""http://schemas.microsoft.com/winfx/2006/xaml"" xmlns:avalonEdit=""http://icsharpcode.net/sharpdevelop/avalonedit"" xmlns:oxy=""http://oxyplot.org/wpf""";
+        internal const string Namespaces = @"xmlns=""http://schemas.microsoft.com/winfx/2006/xaml/presentation"" xmlns:x=""http://schemas.microsoft.com/winfx/2006/xaml"" xmlns:avalonEdit=""http://icsharpcode.net/sharpdevelop/avalonedit"" xmlns:oxy=""clr-namespace:OxyPlot.Wpf;assembly=OxyPlot.Wpf""";
 
         internal static XamlFile load(string xaml) => new XamlFile(xaml.Replace("NAMESPACES", Namespaces));
 
