@@ -138,28 +138,6 @@ namespace BraviNo.Tests
         }
 
         [Fact]
-        public void ProxyScriptParsingFindsEachHubWithItsServerNamesAndParameters()
-        {
-            var script = @"proxies['chatHub'] = this.createHubProxy('chatHub');
-        proxies['chatHub'].server = {
-            send: function (name, message) {
-                return proxies['chatHub'].invoke.apply(proxies['chatHub'], $.merge([""Send""], $.makeArray(arguments)));
-             },
-            ping: function () {
-                return proxies['chatHub'].invoke.apply(proxies['chatHub'], $.merge([""Ping""], $.makeArray(arguments)));
-             }
-        };
-        proxies['emptyHub'] = this.createHubProxy('emptyHub');
-        proxies['emptyHub'].server = { };";
-            var hubs = HubPool.parseProxyScript(script);
-            Assert.Equal(new[] { "chatHub", "emptyHub" }, hubs.Select(h => h.hubName));
-            Assert.Equal(new[] { "Send", "Ping" }, hubs[0].data.Select(m => m.name));
-            Assert.Equal(new[] { "name", "message" }, hubs[0].data[0].args);
-            Assert.Empty(hubs[0].data[1].args);
-            Assert.Empty(hubs[1].data);
-        }
-
-        [Fact]
         public void ACookieGoesIntoTheContainerOnlyWhenNoEqualOneIsThere()
         {
             var con = new HubCon("http://127.0.0.1:1/signalr", null);

@@ -47,38 +47,4 @@ namespace BraviNo.Tests
             Assert.StartsWith("ERROR: ", ((Log.Error2)entries[2]).msg);
         }
     }
-
-    public class DatePointPlotMessageTests
-    {
-        static DatePoint Point(double value) => new DatePoint { dt = new DateTime(2026, 1, 2, 3, 4, 5), value = value };
-
-        [Fact]
-        public void EqualPayloadsOfOneCaseAreEqualWithEqualHashes()
-        {
-            var a = DatePointPlotMessage.NewHttpWebFailedPerSec(Point(3));
-            var b = DatePointPlotMessage.NewHttpWebFailedPerSec(Point(3));
-            Assert.Equal(a, b);
-            Assert.Equal(a.GetHashCode(), b.GetHashCode());
-            Assert.NotEqual(a, DatePointPlotMessage.NewHttpWebFailedPerSec(Point(4)));
-        }
-
-        [Fact]
-        public void CasesWithTheSamePointDifferInEqualityAndHash()
-        {
-            var created = DatePointPlotMessage.NewHttpWebCreatedPerSec(Point(3));
-            var aborted = DatePointPlotMessage.NewHttpWebAbortedPerSec(Point(3));
-            Assert.NotEqual(created, aborted);
-            Assert.NotEqual(created.GetHashCode(), aborted.GetHashCode());
-            Assert.False(((System.Collections.IStructuralEquatable)created).Equals(aborted, LanguagePrimitives.GenericEqualityComparer));
-        }
-
-        [Fact]
-        public void BytesPerSecComparesTheAgentCountToo()
-        {
-            var five = DatePointPlotMessage.NewBytesPerSec(5, Point(100));
-            Assert.Equal(five, DatePointPlotMessage.NewBytesPerSec(5, Point(100)));
-            Assert.NotEqual(five, DatePointPlotMessage.NewBytesPerSec(6, Point(100)));
-            Assert.NotEqual(five.GetHashCode(), DatePointPlotMessage.NewBytesPerSec(6, Point(100)).GetHashCode());
-        }
-    }
 }

@@ -4,6 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using BraviNo.Tresi;
+using BraviNo.Tresi.DataAccess;
+using Microsoft.FSharp.Core;
+using OxyPlot.Series;
 using Xunit;
 
 namespace BraviNo.Tests
@@ -23,20 +26,43 @@ namespace BraviNo.Tests
             Assert.False(boss.isTestActive);
         }
 
+        /// <summary>
+        /// Behind the licence check: the editor's test starts its boss directly.
+        /// </summary>
         [Fact]
-        public void AConstantLoadCountsEveryResponse()
+        public void AConstantLoadWithTheStoredHeadersCountsEveryResponseAndPlotsEachSecond()
         {
             TestEnvironment.Ready();
-            var boss = Boss("Add", Tuple.Create("1", "a"), Tuple.Create("2", "b"));
-            boss.start(Setup(3, 6), PerfLoadMode.Constant);
-            Assert.True(boss.isTestActive);
-            WaitForEnd(boss, 30);
-            var stat = boss.stat;
-            Assert.Equal(3, stat.AgentCount);
-            Assert.True(stat.TotalResp > 6, "responses: " + stat.TotalResp);
-            Assert.Equal(0, stat.TotalErrors);
-            Assert.True(stat.minResp <= stat.aveResp && stat.aveResp <= stat.maxResp);
-            Assert.True(stat.TotalBytesReceived > 0 && stat.RatePerSec > 0);
+            var headers = new HttpHeadersDAO();
+            headers.saveAll(new[] { new HttpHeadersDTO { Name = "X-Load", Value = "agent" } });
+            try
+            {
+                var hub = HubPool.connect(TestEnvironment.HubUrl, null, null).Item1.serverInfo.Single();
+                var editor = new PerfEditorViewModel(TestEnvironment.HubUrl, hub, hub.data.Single(m => m.name == "Header"));
+                editor.Parameters[0].Script = "'X-Load'";
+                using (Logger.listen(FSharpFunc<DatePointPlotMessage, Unit>.FromConverter(m => { editor.addPoint(m); return null; })))
+                {
+                    editor.PerfBoss.start(Setup(3, 6), PerfLoadMode.Constant);
+                    Assert.True(editor.PerfBoss.isTestActive);
+                    WaitForEnd(editor.PerfBoss, 30);
+                }
+                var stat = editor.PerfBoss.stat;
+                Assert.Equal(3, stat.AgentCount);
+                Assert.True(stat.TotalResp > 6, "responses: " + stat.TotalResp);
+                Assert.Equal(0, stat.TotalErrors);
+                Assert.True(stat.minResp <= stat.aveResp && stat.aveResp <= stat.maxResp && stat.RatePerSec > 0);
+                // Each answer is the stored header's value, "agent" in JSON; without it, null.
+                Assert.Equal(stat.TotalResp * "\"agent\"".Length, stat.TotalBytesReceived);
+                Assert.All(new[] { editor.RatesPlot.PerfCounterPlotModel, editor.RatesPlot.SizePlotModel, editor.AvePlot.AveLifeTimePlotModel, editor.AvePlot.AveQueueTimePlotModel }, model =>
+                {
+                    Assert.NotEmpty(model.Series);
+                    Assert.All(model.Series, s => Assert.NotEmpty(((LineSeries)s).ItemsSource.Cast<object>()));
+                });
+            }
+            finally
+            {
+                headers.saveAll(new HttpHeadersDTO[0]);
+            }
         }
 
         [Fact]

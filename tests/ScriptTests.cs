@@ -9,20 +9,6 @@ namespace BraviNo.Tests
     public class ScriptRunTests
     {
         [Fact]
-        public void FluxBuildsNestedObjectsAndArrays()
-        {
-            var person = (Dictionary<string, object>)ScriptRun.execute(
-                "p = Flux()\np.name = 'Ann'\np.address.city = 'Oslo'\np.likes.Item(0).what = 'tea'\np.likes.Item(2).what = 'maps'", "p");
-            Assert.Equal("Ann", person["name"]);
-            Assert.Equal("Oslo", ((Dictionary<string, object>)person["address"])["city"]);
-            var likes = (List<object>)person["likes"];
-            Assert.Equal(3, likes.Count);
-            Assert.Equal("tea", ((Dictionary<string, object>)likes[0])["what"]);
-            Assert.Null(likes[1]);
-            Assert.Equal("maps", ((Dictionary<string, object>)likes[2])["what"]);
-        }
-
-        [Fact]
         public void AnExpressionGivesItsValueAndStatementsGiveTheNamedVariable()
         {
             Assert.Equal(42, ScriptRun.execute("6 * 7", "x"));

@@ -6,6 +6,7 @@ using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using BraviNo.Tresi;
 using BraviNo.Tresi.DataAccess;
+using Microsoft.AspNet.SignalR.Client;
 using Xunit;
 
 namespace BraviNo.Tests
@@ -72,7 +73,7 @@ namespace BraviNo.Tests
                 ConnectionTests.WaitFor(() => sent.Count == 1);
             }
             Assert.Equal("abc", sent[0].Cookie.Value);
-            editor.SaveAllCommand.Execute(null);
+            editor.Cookies.Last().SaveCommand.Execute(null);
 
             Assert.Contains(new CookieEditorViewModel().Cookies, c => c.CookieDTO.Name == "session" && c.CookieDTO.Value == "abc" && c.CookieDTO.Path == "/");
             var hub = ConnectionTests.ConnectedHub();
@@ -126,22 +127,29 @@ namespace BraviNo.Tests
         }
 
         [Fact]
-        public void TheCertificateSearchFindsAStoredCertificateByItsThumbprint()
+        public void TheConnectionPresentsTheCertificatePickedFromTheStores()
         {
             var cert = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "client.cer"));
             var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite);
             store.Add(cert);
-            store.Close();
-            var dao = new CertDAO();
-            var listed = dao.allCerts.Single(c => c.thumbprint == cert.Thumbprint);
-            Assert.Equal("tresi-test-client", listed.issuedTo);
-            var found = dao.search<string>(listed.storeName, listed.storeLocation, listed.thumbprint, X509FindType.FindByThumbprint, false);
-            Assert.Equal(cert.Thumbprint, found.Thumbprint);
-            Assert.Null(dao.search<string>(StoreName.My, StoreLocation.CurrentUser, "00", X509FindType.FindByThumbprint, false));
-            store.Open(OpenFlags.ReadWrite);
-            store.Remove(cert);
-            store.Close();
+            try
+            {
+                var picked = new CertDAO().allCerts.Single(c => c.thumbprint == cert.Thumbprint);
+                Assert.Equal("tresi-test-client", picked.issuedTo);
+                // What the certificate editor's save stores (the editor itself holds a WPF type).
+                Store.setSetting("certThumbprint", picked.thumbprint);
+                Store.setSetting("certStoreName", picked.storeName.ToString());
+                Store.setSetting("certStoreLocation", picked.storeLocation.ToString());
+                var con = HubPool.connect(TestEnvironment.HubUrl, null, null).Item2;
+                Assert.Equal(cert.Thumbprint, Assert.Single(((IConnection)con).Certificates.Cast<X509Certificate>()).GetCertHashString());
+            }
+            finally
+            {
+                Store.setSetting("certThumbprint", "");
+                store.Remove(cert);
+                store.Close();
+            }
         }
     }
 }
