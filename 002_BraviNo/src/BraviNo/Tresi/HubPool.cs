@@ -110,8 +110,15 @@ namespace BraviNo.Tresi
         {
             var con = getConnection(url);
             var client = new TresiHttpClient2();
-            con.Connection.Closed += () => client.httpBuffer.canContinue = false;
-            con.Connection.Start(client).Wait();
+            var hubCon = con.Connection;
+            Action ended = null;
+            ended = () =>
+            {
+                client.httpBuffer.canContinue = false;
+                hubCon.Closed -= ended;
+            };
+            hubCon.Closed += ended;
+            hubCon.Start(client).Wait();
             lastActive = con;
         }
 
