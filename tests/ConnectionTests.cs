@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
+using System.Threading.Tasks;
 using BraviNo.Tresi;
 using Microsoft.AspNet.SignalR.Client;
 using Microsoft.AspNet.SignalR.Client.Hubs;
@@ -111,17 +112,27 @@ namespace BraviNo.Tests
             using (Collect(clientCalls))
             {
                 var hub = ConnectedHub();
+                // Earlier connections' captures may still be publishing, so count this one's only.
+                var token = Uri.EscapeDataString(HubPool.getLastActiveConnection().Connection.ConnectionToken);
+                bool Ours(Uri uri, string path) => uri.AbsolutePath.EndsWith(path) && uri.Query.Contains(token);
                 Assert.Equal(2L, Convert.ToInt64(Client.invoke("Notify", hub.proxy, new[] { Tuple.Create("'hello'", "message"), Tuple.Create("2", "times") })));
-                WaitFor(() => { lock (clientCalls) lock (responses) return clientCalls.Count == 2 && responses.Any(r => r.RequestMessage.RequestUri.AbsolutePath.EndsWith("/send")); });
+                WaitFor(() => { lock (clientCalls) return clientCalls.Count == 2; });
+                // Calls made together just before the disconnect are still queued for the capture when it closes.
+                Task.WaitAll(Enumerable.Range(0, 30).Select(i => Task.Run(() => Client.invoke("Echo", hub.proxy, new[] { Tuple.Create("'again'", "message") }))).ToArray());
                 HubPool.stop(HubPool.getLastActiveConnection().url);
+                WaitFor(() => { lock (requests) lock (responses) return requests.Any(r => Ours(r.RequestUri, "/abort"))
+                    && responses.Count(r => Ours(r.RequestMessage.RequestUri, "/send")) == 31; });
             }
-            Assert.Contains(requests, r => r.RequestUri.AbsolutePath.EndsWith("/send") && r.Method == HttpMethod.Post);
-            Assert.Contains(requests, r => r.RequestUri.AbsolutePath.EndsWith("/start"));
-            Assert.Contains(responses, r => r.StatusCode == HttpStatusCode.OK);
-            var invocation = Assert.Single(invocations);
-            Assert.Equal("Notify", invocation.Method);
+            // The capture may still be publishing the connection's last responses.
+            lock (requests) lock (responses)
+            {
+                Assert.Contains(requests, r => r.RequestUri.AbsolutePath.EndsWith("/send") && r.Method == HttpMethod.Post);
+                Assert.Contains(requests, r => r.RequestUri.AbsolutePath.EndsWith("/start"));
+                Assert.Contains(responses, r => r.StatusCode == HttpStatusCode.OK);
+            }
+            var invocation = Assert.Single(invocations, i => i.Method == "Notify");
             Assert.Equal("hello", (string)invocation.Args[0]);
-            Assert.Equal(invocation.CallbackId, Assert.Single(results).Id);
+            Assert.Equal(invocations.Select(i => i.CallbackId).OrderBy(id => id), results.Select(r => r.Id).OrderBy(id => id));
             Assert.All(clientCalls, c => Assert.Equal("notified", c.Method));
             Assert.Equal(new[] { 1, 2 }, clientCalls.Select(c => (int)c.Args[1]));
         }

@@ -173,13 +173,14 @@ namespace Bootstrap
         }
 
     /// <summary>
-    /// Handles one request and one response per pass until canContinue is false, so stopping takes
-    /// effect only between passes. The return values are not used to change the pace.
+    /// Handles one request and one response per pass until canContinue is false and both queues
+    /// are empty, so stopping takes effect only between passes and what was queued still reaches
+    /// the listeners. The return values are not used to change the pace.
     /// </summary>
     internal static void RunPumpLoop(RawHttp @this, Unit unitVar0) {
       while (true) {
         RawHttp x = @this;
-        if (!x.canContinue) {
+        if (!x.canContinue && x.ringReq.Count == 0 && x.ringResp.Count == 0) {
           break;
         }
         
