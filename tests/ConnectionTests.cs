@@ -118,7 +118,7 @@ namespace BraviNo.Tests
                 Assert.Equal(2L, Convert.ToInt64(Client.invoke("Notify", hub.proxy, new[] { Tuple.Create("'hello'", "message"), Tuple.Create("2", "times") })));
                 WaitFor(() => { lock (clientCalls) return clientCalls.Count == 2; });
                 // Calls made together just before the disconnect are still queued for the capture when it closes.
-                Task.WaitAll(Enumerable.Range(0, 30).Select(i => Task.Run(() => Client.invoke("Echo", hub.proxy, new[] { Tuple.Create("'again'", "message") }))).ToArray());
+                Parallel.For(0, 30, i => Client.invoke("Echo", hub.proxy, new[] { Tuple.Create("'again'", "message") }));
                 HubPool.stop(HubPool.getLastActiveConnection().url);
                 WaitFor(() => { lock (requests) lock (responses) return requests.Any(r => Ours(r.RequestUri, "/abort"))
                     && responses.Count(r => Ours(r.RequestMessage.RequestUri, "/send")) == 31; });
