@@ -30,10 +30,6 @@ namespace BraviNo.Tests
             // The clients, the host stand-in and the load-test agents all wait on one process's
             // thread pool here; Mono grows it slowly from the core count.
             System.Threading.ThreadPool.SetMinThreads(64, 64);
-            // Mono's configuration can read empty when first loaded while other threads load it for
-            // their web requests, so the update manager reads its setting before any connection.
-            Assert.NotNull(System.Configuration.ConfigurationManager.AppSettings["updatesUrl"]);
-            Assert.NotNull(SoftwareUpdateBoss.updateMgr);
             Tresi.DataAccess.Store.folder = Path.Combine(Path.GetTempPath(), "tresi-tests-" + Guid.NewGuid());
             Init.setupAppData();
         }

@@ -13,7 +13,6 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -188,7 +187,7 @@ namespace BraviNo.Stubs
                         return;
                     case "send":
                         using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
-                        reply(ctx, invoke(JObject.Parse(HttpUtility.ParseQueryString(body)["data"]), ctx.Request, con).ToString(Formatting.None));
+                        reply(ctx, invoke(JObject.Parse(WebUtility.UrlDecode(body.Split('&').Single(p => p.StartsWith("data=")).Substring(5))), ctx.Request, con).ToString(Formatting.None));
                         return;
                     case "abort":
                         connections.TryRemove(query["connectionToken"], out _);
