@@ -70,6 +70,7 @@ namespace BraviNo.Tests
             var again = new AddUrlViewModel();
             Assert.Contains(url, again.StoredUris);
             again.SelectedUri = url;
+            again.SelectedUri = url;
             Assert.True(again.IsLoadedFromDb);
             Assert.Equal("blue", again.ConnectionRequestHeaders.Single().Value);
             Assert.Equal("notified", again.HubSelection.Single().HubInfo.events.Single().name);

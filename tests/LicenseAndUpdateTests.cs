@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
@@ -74,6 +75,7 @@ namespace BraviNo.Tests
         readonly HttpListener server = new HttpListener();
         readonly List<string> log = new List<string>();
         static readonly string newer = "9" + CommonUtils.currentAssemblyVersion;
+        readonly string running = CommonUtils.currentAssemblyVersion;
 
         public UpdateTests()
         {
@@ -102,6 +104,7 @@ namespace BraviNo.Tests
         {
             server.Close();
             CommonUtils.exePath = AppDomain.CurrentDomain.BaseDirectory;
+            CommonUtils.currentAssemblyVersion = running;
         }
 
         static string Md5(string text)
@@ -110,12 +113,15 @@ namespace BraviNo.Tests
         }
 
         /// <summary>
-        /// Serves a release: each file with its content, the MD5 in the manifest and where it goes.
+        /// Serves a release as the latest and under its version: the release it requires, each file
+        /// with its content, the MD5 in the manifest and where it goes.
         /// </summary>
-        void Release(string version, params (string name, string content, string md5, string installPath)[] files)
+        void Release(string version, string requires, params (string name, string content, string md5, string installPath)[] files)
         {
-            File.WriteAllText(Path.Combine(served, "Release.xml"), string.Format(
-                "<Release><CurrentReleaseVersion>{0}</CurrentReleaseVersion><ReleaseDate>2026-12-01T00:00:00</ReleaseDate><ReleaseLocation>v{0}</ReleaseLocation><ReleaseName>Tresi {0}</ReleaseName><RequiresRelease></RequiresRelease></Release>", version));
+            var release = string.Format(
+                "<Release><CurrentReleaseVersion>{0}</CurrentReleaseVersion><ReleaseDate>2026-12-01T00:00:00</ReleaseDate><ReleaseLocation>v{0}</ReleaseLocation><ReleaseName>Tresi {0}</ReleaseName><RequiresRelease>{1}</RequiresRelease></Release>", version, requires);
+            File.WriteAllText(Path.Combine(served, "Release.xml"), release);
+            File.WriteAllText(Path.Combine(served, "Release." + version + ".xml"), release);
             var folder = Directory.CreateDirectory(Path.Combine(served, "v" + version)).FullName;
             var manifest = new StringBuilder("<ReleaseManifest><ReleaseFiles>");
             foreach (var f in files)
@@ -131,7 +137,7 @@ namespace BraviNo.Tests
         public void ANewerReleaseIsOfferedDownloadedAndInstalled()
         {
             File.WriteAllText(Path.Combine(program, "notes.txt"), "old");
-            Release(newer, ("notes.txt", "new notes", null, "."));
+            Release(newer, "", ("notes.txt", "new notes", null, "."));
             var offer = SoftwareUpdateBoss.hasUpdate(new SupportedLicense()).Item2;
             Assert.True(offer == "Version " + newer + " is available for download", offer);
             SoftwareUpdateBoss.downloadUpdate(log.Add);
@@ -143,10 +149,27 @@ namespace BraviNo.Tests
             Assert.True(File.Exists(Path.Combine(program, "Install.log")));
         }
 
+        /// <summary>
+        /// Running 9.0, release 10.2 requires 10.1, which requires 10.0: each is newer, though it
+        /// sorts lower as text, and each is downloaded and installed.
+        /// </summary>
+        [Fact]
+        public void EveryReleaseOfARequiredChainIsDownloadedAndInstalled()
+        {
+            CommonUtils.currentAssemblyVersion = "9.0.0.0";
+            Release("10.0.0.0", "", ("one.txt", "one", null, "."));
+            Release("10.1.0.0", "10.0.0.0", ("two.txt", "two", null, "."));
+            Release("10.2.0.0", "10.1.0.0", ("three.txt", "three", null, "."));
+            Assert.Equal("Version 10.2.0.0 is available for download", SoftwareUpdateBoss.hasUpdate(new SupportedLicense()).Item2);
+            SoftwareUpdateBoss.downloadUpdate(log.Add);
+            Assert.Equal(Tuple.Create(true, "Install ok"), SoftwareUpdateBoss.installUpdate(log.Add));
+            Assert.Equal(new[] { "one", "two", "three" }, new[] { "one.txt", "two.txt", "three.txt" }.Select(f => File.ReadAllText(Path.Combine(program, f))));
+        }
+
         [Fact]
         public void TheRunningReleaseIsTheLatestAndOnlySupportedLicensesAsk()
         {
-            Release(CommonUtils.currentAssemblyVersion, ("notes.txt", "same", null, "."));
+            Release(CommonUtils.currentAssemblyVersion, "", ("notes.txt", "same", null, "."));
             Assert.Equal("You have the latest version", SoftwareUpdateBoss.hasUpdate(new SupportedLicense()).Item2);
             Assert.Equal("Your subscription has expired. Please contact sales@vendor.example",
                 SoftwareUpdateBoss.hasUpdate(new SupportedLicense { OperationMode = ProductOperationMode.FeatureOnly }).Item2);
@@ -155,7 +178,7 @@ namespace BraviNo.Tests
         [Fact]
         public void ACorruptedDownloadIsRetriedAndThenFails()
         {
-            Release(newer, ("notes.txt", "new notes", Md5("other content"), "."));
+            Release(newer, "", ("notes.txt", "new notes", Md5("other content"), "."));
             Assert.True(SoftwareUpdateBoss.hasUpdate(new SupportedLicense()).Item1);
             var error = Assert.ThrowsAny<Exception>(() => SoftwareUpdateBoss.downloadUpdate(log.Add));
             Assert.Contains("Retry exceeded", error.Message);
@@ -166,7 +189,7 @@ namespace BraviNo.Tests
         public void AFailedInstallRestoresTheBackup()
         {
             File.WriteAllText(Path.Combine(program, "notes.txt"), "old");
-            Release(newer, ("notes.txt", "new notes", null, "."), ("extra.txt", "extra", null, "no/such/folder"));
+            Release(newer, "", ("notes.txt", "new notes", null, "."), ("extra.txt", "extra", null, "no/such/folder"));
             Assert.True(SoftwareUpdateBoss.hasUpdate(new SupportedLicense()).Item1);
             SoftwareUpdateBoss.downloadUpdate(log.Add);
             Assert.Equal(Tuple.Create(false, "Backup files restored"), SoftwareUpdateBoss.installUpdate(log.Add));

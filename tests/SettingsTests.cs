@@ -90,7 +90,10 @@ namespace BraviNo.Tests
             editor.IsUsingDefaultWindowsAccount = true;
             Assert.Same(CredentialCache.DefaultCredentials, editor.GetCredential());
 
+            var changed = new List<string>();
+            editor.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
             editor.IsUsingWindowsAccount = true;
+            Assert.Equal(new[] { "IsUsingWindowsAccount", "IsUsingDefaultWindowsAccount" }, changed);
             editor.UserDTO.UserName = "ann";
             editor.UserDTO.Password = "secret";
             editor.Domain = "lab";

@@ -15,7 +15,7 @@ namespace BraviNo.FS.BraviNoHost.Common
     {
         static Assembly program = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
 
-        public static string currentAssemblyVersion { get; } = program.GetName().Version.ToString();
+        public static string currentAssemblyVersion { get; internal set; } = program.GetName().Version.ToString();
 
         public static string exeName { get; } = Path.GetFileNameWithoutExtension(program.Location);
 

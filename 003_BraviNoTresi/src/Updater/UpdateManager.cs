@@ -153,8 +153,8 @@ namespace BraviNo.Tresi.Updater {
                         log(string.Format("Downloaded file \"{0}\" is invalid. Retrying...", rf.FileName));
                         Thread.Sleep(100);
                     }
-                    i++;
                 } while (!valid && retryCount < 3);
+                i++;
 
                 if (!valid) {
                     log(string.Format("Download failed. file \"{0}\" is invalid.", rf.FileName));
@@ -169,7 +169,7 @@ namespace BraviNo.Tresi.Updater {
         }
 
         public void InstallThisRelease(Action<string> log) {
-            if (this._versionToProcess.CompareTo(Utils.currentAssemblyVersion) == 1) {
+            if (new Version(this._versionToProcess).CompareTo(new Version(Utils.currentAssemblyVersion)) == 1) {
                 if (!string.IsNullOrEmpty(this.NewRelease.RequiresRelease)) {
                     UpdateManager.InstallRelease(this.NewRelease.RequiresRelease, log, this.IsBackupCreated);
                 }
@@ -273,11 +273,10 @@ namespace BraviNo.Tresi.Updater {
         }
 
         private static void InstallRelease(string version, Action<string> log, bool backUpCreated) {
-            if (version.CompareTo(Utils.currentAssemblyVersion) == 1) {
+            if (new Version(version).CompareTo(new Version(Utils.currentAssemblyVersion)) == 1) {
                 var updMgr = new UpdateManager(version);
                 if (!string.IsNullOrEmpty(updMgr.NewRelease.RequiresRelease)) {
                     UpdateManager.InstallRelease(updMgr.NewRelease.RequiresRelease, log, backUpCreated);
-                    return;
                 }
                 UpdateManager.InstallFiles(log, updMgr, backUpCreated);
             }
@@ -299,8 +298,8 @@ namespace BraviNo.Tresi.Updater {
                     System.Threading.Thread.Sleep(3000);
                     this._client.DownloadFile(server, local);
                     var temp = new FileInfo(local);
-                    if (temp.Length == 0 && i == 3) {
-                        //If this happens again then exit the procedure
+                    if (temp.Length == 0) {
+                        //Retried below; the third time the procedure exits
                         throw new Exception(string.Format("Downloading of {0} failed. File is empty", friendlyname));
                     }
                     break;

@@ -79,7 +79,8 @@ namespace BraviNo.Tresi
             get { return this.isUsingWindowsAccount; }
             set
             {
-                this.RaiseAndSetIfChanged(ref this.isUsingWindowsAccount, value, "isUsingWindowsAccount");
+                this.RaiseAndSetIfChanged(ref this.isUsingWindowsAccount, value, "IsUsingWindowsAccount");
+                this.OnPropertyChanged("IsUsingDefaultWindowsAccount");
             }
         }
 
@@ -92,9 +93,8 @@ namespace BraviNo.Tresi
             get { return !this.isUsingWindowsAccount; }
             set
             {
-                this.RaiseAndSetIfChanged(ref this.isUsingWindowsAccount, !value, "isUsingWindowsAccount");
-                // The raise above names the field, not the property, so the property name is
-                // raised here too.
+                this.RaiseAndSetIfChanged(ref this.isUsingWindowsAccount, !value, "IsUsingDefaultWindowsAccount");
+                // Both checkboxes read the one field, so the other property is raised too.
                 this.OnPropertyChanged("IsUsingWindowsAccount");
             }
         }

@@ -76,7 +76,8 @@ namespace BraviNo.Tresi
             set
             {
                 this.RaiseAndSetIfChanged(ref this.selectedCert, value);
-                // value is dereferenced here, so assigning null throws.
+                // A cleared selection keeps the certificate last loaded, as save keeps the stored one.
+                if (value == null) return;
                 this.SelectionMessage = "You've selected " + value.issuedTo;
                 var storeName = this.selectedCert.storeName;
                 var storeLocation = this.selectedCert.storeLocation;

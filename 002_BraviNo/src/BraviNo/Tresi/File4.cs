@@ -239,8 +239,8 @@ namespace BraviNo.Tresi
             var res = string.Join("\r\n\r\n------------------------------\r\n\r\n", strings);
             // The counter is bumped atomically so that events arriving on different threads each
             // get their own number, which becomes the "Event n" label on the timeline.
-            eventCounter = Interlocked.Increment(ref eventCounter);
-            return new MessageItem(eventCounter, res);
+            var number = Interlocked.Increment(ref eventCounter);
+            return new MessageItem(number, res);
         }
 
         internal double getArrowWidth(double height)
@@ -719,8 +719,8 @@ namespace BraviNo.Tresi
         internal void updateReqHeaders()
         {
             var headers = conInfo.Value.reqHeaders;
-            // Headers are appended without clearing the list first, so loading a connection a
-            // second time adds its headers again.
+            // The list is cleared first, so it holds only the headers of the connection loaded last.
+            this.requestHeaders.Clear();
             foreach (var kvp in headers)
             {
                 this.requestHeaders.Add(new Pair<string, string>(kvp.Key, kvp.Value));

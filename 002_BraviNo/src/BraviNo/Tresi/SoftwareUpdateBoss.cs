@@ -46,17 +46,16 @@ namespace BraviNo.Tresi
                 else
                     updateMgr.SetupForDownload(false, "", "", "", "");
 
-                // Returns true only when the release version sorts above the running assembly
-                // version; this string comparison is ordinal-by-culture, not numeric, so "10.0"
-                // sorts below "9.0".
-                if (updateMgr.NewRelease.CurrentReleaseVersion.CompareTo(CommonUtils.currentAssemblyVersion) == 1)
+                // Returns true only when the release version is above the running assembly version,
+                // compared as version numbers, so "10.0" is above "9.0".
+                if (new Version(updateMgr.NewRelease.CurrentReleaseVersion).CompareTo(new Version(CommonUtils.currentAssemblyVersion)) == 1)
                     return Tuple.Create(true, "Version " + updateMgr.NewRelease.CurrentReleaseVersion + " is available for download");
 
                 // The local release xml is removed only when no newer release was found, so a
                 // pending update keeps it for the download step.
                 updateMgr.DeleteLocalReleaseXml();
 
-                if (updateMgr.NewRelease.CurrentReleaseVersion.CompareTo(CommonUtils.currentAssemblyVersion) == 0)
+                if (new Version(updateMgr.NewRelease.CurrentReleaseVersion).CompareTo(new Version(CommonUtils.currentAssemblyVersion)) == 0)
                     return Tuple.Create(false, "You have the latest version");
 
                 return Tuple.Create(false, "There are no updates available for download");
@@ -66,25 +65,24 @@ namespace BraviNo.Tresi
         }
 
         /// <summary>
-        /// Walks the RequiresRelease chain recursively and downloads a release only when it has no
-        /// further requirement, so versions not above the current one stop the chain.
+        /// Walks the RequiresRelease chain recursively and downloads each release after the one it
+        /// requires, so versions not above the current one stop the chain.
         /// </summary>
         internal static void downloadPrevRelease(string versionToDownload, Action<string> log)
         {
-            if (versionToDownload.CompareTo(CommonUtils.currentAssemblyVersion) > 0)
+            if (new Version(versionToDownload).CompareTo(new Version(CommonUtils.currentAssemblyVersion)) > 0)
             {
                 var newMgr = new UpdateManager(versionToDownload);
 
-                // Proxy settings are applied to the shared manager, not to newMgr.
+                // newMgr reads its own release details, through the proxy when one is set.
                 if (useProxy())
-                    updateMgr.SetupForDownload(true, NetworkProxy.proxyUrl, NetworkProxy.proxyUser, NetworkProxy.proxyPass, NetworkProxy.proxyDomain);
+                    newMgr.SetupForDownload(true, NetworkProxy.proxyUrl, NetworkProxy.proxyUser, NetworkProxy.proxyPass, NetworkProxy.proxyDomain);
                 else
-                    updateMgr.SetupForDownload(false, "", "", "", "");
+                    newMgr.SetupForDownload(false, "", "", "", "");
 
                 if (string.IsNullOrEmpty(newMgr.NewRelease.RequiresRelease) == false)
                     downloadPrevRelease(newMgr.NewRelease.RequiresRelease, log);
-                else
-                    newMgr.DownloadThisRelease(log);
+                newMgr.DownloadThisRelease(log);
             }
         }
 
