@@ -81,7 +81,7 @@ namespace BraviNo.Tests
         public void TheDownArrowPointsAtItsTimeWithItsLabelAndColour()
         {
             var at = new DateTime(2026, 12, 13, 10, 0, 0);
-            var arrow = new Bootstrap.hz.jb(new Microsoft.FSharp.Core.FSharpRef<double>(40.0)).Invoke(Tuple.Create(at, "Response", OxyPlot.OxyColors.DarkOrange));
+            var arrow = new Bootstrap.TimelineArrows.IncomingArrow(new Microsoft.FSharp.Core.FSharpRef<double>(40.0)).Invoke(Tuple.Create(at, "Response", OxyPlot.OxyColors.DarkOrange));
             Assert.Equal(OxyPlot.Axes.DateTimeAxis.ToDouble(at), arrow.EndPoint.X);
             Assert.Equal(arrow.StartPoint.X, arrow.EndPoint.X);
             Assert.Equal(40.0, arrow.EndPoint.Y);

@@ -13,13 +13,13 @@ namespace Bootstrap
     /// <summary>
     /// Closures of the add-URL dialog.
     /// </summary>
-    internal static class gf
+    internal static class AddUrlDialog
     {
         /// <summary>
         /// The name of a hub the user picked.
         /// </summary>
         [Serializable]
-        internal sealed class hb : FSharpFunc<HubInfoSelection, FSharpOption<string>>
+        internal sealed class PickedHubName : FSharpFunc<HubInfoSelection, FSharpOption<string>>
         {
             public override FSharpOption<string> Invoke(HubInfoSelection hub) =>
                 hub.IsSelected ? FSharpOption<string>.Some(hub.HubInfo.hubName) : null;
@@ -29,10 +29,10 @@ namespace Bootstrap
         /// Whether a history entry is the one of the selected URI.
         /// </summary>
         [Serializable]
-        internal sealed class hc : FSharpFunc<UriHistoryDTO, bool>
+        internal sealed class UriMatcher : FSharpFunc<UriHistoryDTO, bool>
         {
             public string selectedUri;
-            internal hc(string selectedUri) { this.selectedUri = selectedUri; }
+            internal UriMatcher(string selectedUri) { this.selectedUri = selectedUri; }
             public override bool Invoke(UriHistoryDTO dto) => string.Equals(dto.uri, selectedUri);
         }
 
@@ -40,10 +40,10 @@ namespace Bootstrap
         /// Gives the hubs of a fresh discovery the client methods stored with the history entry.
         /// </summary>
         [Serializable]
-        internal sealed class hd : FSharpFunc<ConnectionInfo, Unit>
+        internal sealed class StoredEventsSetter : FSharpFunc<ConnectionInfo, Unit>
         {
             public UriHistoryDTO dto;
-            internal hd(UriHistoryDTO dto) { this.dto = dto; }
+            internal StoredEventsSetter(UriHistoryDTO dto) { this.dto = dto; }
             public override Unit Invoke(ConnectionInfo conInfo)
             {
                 var stored = JsonConvert.DeserializeObject<ConnectionInfo>(dto.conInfo);
@@ -60,17 +60,17 @@ namespace Bootstrap
     /// <summary>
     /// Closures of the hub editor's timeline.
     /// </summary>
-    internal static class hz
+    internal static class TimelineArrows
     {
         /// <summary>
         /// An arrow pointing down onto the level arrowBase at the given time, with its label and
         /// colour: an event or a response arriving.
         /// </summary>
         [Serializable]
-        internal sealed class jb : FSharpFunc<Tuple<DateTime, string, OxyColor>, ArrowAnnotation>
+        internal sealed class IncomingArrow : FSharpFunc<Tuple<DateTime, string, OxyColor>, ArrowAnnotation>
         {
             public FSharpRef<double> arrowBase;
-            internal jb(FSharpRef<double> arrowBase) { this.arrowBase = arrowBase; }
+            internal IncomingArrow(FSharpRef<double> arrowBase) { this.arrowBase = arrowBase; }
             public override ArrowAnnotation Invoke(Tuple<DateTime, string, OxyColor> point)
             {
                 var x = DateTimeAxis.ToDouble(point.Item1);
@@ -89,10 +89,10 @@ namespace Bootstrap
         /// its hub and method: a call going out.
         /// </summary>
         [Serializable]
-        internal sealed class jc : FSharpFunc<InvocationItem, ArrowAnnotation>
+        internal sealed class OutgoingArrow : FSharpFunc<InvocationItem, ArrowAnnotation>
         {
             public FSharpRef<double> arrowBase;
-            internal jc(FSharpRef<double> arrowBase) { this.arrowBase = arrowBase; }
+            internal OutgoingArrow(FSharpRef<double> arrowBase) { this.arrowBase = arrowBase; }
             public override ArrowAnnotation Invoke(InvocationItem item)
             {
                 var x = DateTimeAxis.ToDouble(item.Timestamp);

@@ -89,16 +89,15 @@ namespace BraviNo.Tresi
             }
             set
             {
-                var _this = this;
                 // The field is stored and the change raised before the request document is
                 // rewritten, so the text below always reflects the value just assigned.
                 this.RaiseAndSetIfChanged<Argument>(ref selectedArg, value, "SelectedArgument");
                 // The request pane always shows text: a cleared selection writes the literal
                 // "null" rather than leaving the previous argument's value in place.
-                _this.reqDoc.Text = (object)selectedArg == null ? "null" : selectedArg.value.ToString();
+                reqDoc.Text = selectedArg == null ? "null" : selectedArg.value.ToString();
                 // The document object itself is unchanged and only its text is replaced, so the
                 // binding is told by hand that ReqDocument's content changed.
-                _this.OnPropertyChanged("ReqDocument");
+                OnPropertyChanged("ReqDocument");
             }
         }
 
@@ -189,7 +188,6 @@ namespace BraviNo.Tresi
             }
             set
             {
-                var _this = this;
                 this.RaiseAndSetIfChanged<TextDocument>(ref doc, value, "Document");
             }
         }
@@ -202,7 +200,6 @@ namespace BraviNo.Tresi
             }
             set
             {
-                var _this = this;
                 this.RaiseAndSetIfChanged<TextDocument>(ref reqDoc, value, "ReqDocument");
             }
         }
@@ -221,11 +218,10 @@ namespace BraviNo.Tresi
             if (key == Key.F1)
             {
                 Help.openOnlineHelp("http://help.example/learn-more.aspx");
-                return;
             }
         }
         
-        internal MessageItem getMsg<a>(a[] args)
+        internal MessageItem getMsg<T>(T[] args)
         {
             // A null argument array is rejected up front; an empty array yields an empty message
             // but still takes a counter value.
@@ -253,8 +249,7 @@ namespace BraviNo.Tresi
             // The base of 40 is held in a mutable reference cell, so the returned function can
             // read or update it across every arrow it builds.
             var arrowBase = new FSharpRef<double>(40.0);
-            var arrowSpec = new global::Bootstrap.hz.jb(arrowBase);
-            return arrowSpec;
+            return new global::Bootstrap.TimelineArrows.IncomingArrow(arrowBase);
         }
         
         internal FSharpFunc<InvocationItem, ArrowAnnotation> getMessageUpArrow()
@@ -262,15 +257,14 @@ namespace BraviNo.Tresi
             // Calls start from a base of 30, against 40 for events and responses, so outgoing and
             // incoming arrows sit at different levels on the timeline.
             var arrowBase = new FSharpRef<double>(30.0);
-            var arrowSpec = new global::Bootstrap.hz.jc(arrowBase);
-            return arrowSpec;
+            return new global::Bootstrap.TimelineArrows.OutgoingArrow(arrowBase);
         }
         
         /// <summary>
         /// The elapsed value is accepted but not read; only the point count against eventLimit
         /// decides whether anything happens.
         /// </summary>
-        internal void adjustAxes<a>(a elapsed)
+        internal void adjustAxes<T>(T elapsed)
         {
             // The limit trims only the point list, and one point per call. Annotations already
             // added to the plot stay, and the plot is redrawn only when a point is dropped.
@@ -278,14 +272,11 @@ namespace BraviNo.Tresi
             {
                 timelinePoints.RemoveAt(0);
                 plot.InvalidatePlot(true);
-                return;
             }
-            return;
         }
         
         internal void addHubResultToTimeline(HubResult2 hubResult)
         {
-            var _this = this;
             // Seconds since the tab's start are computed for adjustAxes, which does not use them.
             double elapsed = (hubResult.dt - start).TotalSeconds;
             // Responses share the event arrow builder and differ only by the "Response" label and
@@ -295,39 +286,34 @@ namespace BraviNo.Tresi
             // Every point is plotted at the fixed value 30.0, so the timeline is a single row
             // ordered by time.
             timelinePoints.Add(new DatePoint { dt = hubResult.dt, value = 30.0 });
-            _this.adjustAxes<double>(elapsed);
+            adjustAxes<double>(elapsed);
             // The plot is redrawn on every call, even when adjustAxes has already redrawn it after
             // trimming.
             plot.InvalidatePlot(true);
-            return;
         }
         
         internal void addInvocationToTimeline(InvocationItem msgItem)
         {
-            var _this = this;
             double elapsed = (msgItem.Timestamp - start).TotalSeconds;
             // Invocations use the upward arrow builder, which takes the whole item instead of a
             // time, label and colour triple.
             var arrow = messageUpArrowBuilder.Invoke(msgItem);
             plot.Annotations.Add(arrow);
             timelinePoints.Add(new DatePoint { dt = msgItem.Timestamp, value = 30.0 });
-            _this.adjustAxes<double>(elapsed);
+            adjustAxes<double>(elapsed);
             plot.InvalidatePlot(true);
-            return;
         }
         
         internal void addMessageToTimeline(MessageItem msgItem)
         {
-            var _this = this;
             double elapsed = (msgItem.Timestamp - start).TotalSeconds;
             // Event arrows are labelled with the count assigned in getMsg and drawn in blue, so
             // they read apart from orange responses.
             var arrow = messageDownArrowBuilder.Invoke(Tuple.Create(msgItem.Timestamp, "Event " + msgItem.Count, OxyColors.Blue));
             plot.Annotations.Add(arrow);
             timelinePoints.Add(new DatePoint { dt = msgItem.Timestamp, value = 30.0 });
-            _this.adjustAxes<double>(elapsed);
+            adjustAxes<double>(elapsed);
             plot.InvalidatePlot(true);
-            return;
         }
     }
     [global::System.Serializable, global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
@@ -341,7 +327,6 @@ namespace BraviNo.Tresi
             this.hubInfo = hubInfo;
         }
 
-        #region Custom
         public bool IsSelected
         {
             get
@@ -378,7 +363,6 @@ namespace BraviNo.Tresi
             get { return this.hubInfo; }
         }
 
-        #endregion
     }
     [global::System.Serializable, global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
     public class ClientMethodSelection : ViewModelBase
@@ -387,7 +371,6 @@ namespace BraviNo.Tresi
         internal FunctionInfo funcInfo;
         internal bool isSelected;
 
-        #region Custom
         public bool IsSelected
         {
             // This property is write-only; the selected state is kept only in the field.
@@ -415,7 +398,6 @@ namespace BraviNo.Tresi
                 }
             }
         }
-        #endregion
     }
 
     [global::System.Serializable, global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
@@ -443,7 +425,6 @@ namespace BraviNo.Tresi
         internal RelayCommand showReqPanelCommand;
         internal RelayCommand goCommand;
 
-        #region Custom
         public RelayCommand NewKeyPairCommand
         {
             get
@@ -504,9 +485,8 @@ namespace BraviNo.Tresi
         {
             get
             {
-                var _this = this;
                 // True once at least one hub in the selection yields a name.
-                return Microsoft.FSharp.Collections.SeqModule.Length<string>(_this.SelectedHubs) > 0;
+                return Microsoft.FSharp.Collections.SeqModule.Length<string>(SelectedHubs) > 0;
             }
         }
 
@@ -518,7 +498,7 @@ namespace BraviNo.Tresi
                 // Builds a fresh sequence on every read from the current hub selection; nothing is
                 // cached between reads.
                 return Microsoft.FSharp.Collections.SeqModule
-                    .Choose<HubInfoSelection, string>(new global::Bootstrap.gf.hb(), items);
+                    .Choose<HubInfoSelection, string>(new global::Bootstrap.AddUrlDialog.PickedHubName(), items);
 
             }
         }
@@ -583,36 +563,33 @@ namespace BraviNo.Tresi
             }
             set
             {
-                var _this = this;
                 this.RaiseAndSetIfChanged<string>(ref selectedUri, value, "SelectedUri");
                 // The chosen address is looked up in the stored history. With no match the method
                 // returns after raising the change, and the dialog state is left as it was.
-                var a = Microsoft.FSharp.Collections.SeqModule.TryFind<UriHistoryDTO>(new global::Bootstrap.gf.hc(value), uriHistoryCollection);
-                if (a == null)
+                var found = Microsoft.FSharp.Collections.SeqModule.TryFind<UriHistoryDTO>(new global::Bootstrap.AddUrlDialog.UriMatcher(value), uriHistoryCollection);
+                if (found == null)
                 {
                     return;
                 }
-                var _copyOfA = a;
-                var x = _copyOfA.Value;
+                var entry = found.Value;
                 // A match from history marks the entry as loaded from storage and opens both the
                 // header grid and the hub grid before connecting.
-                _this.IsLoadedFromDb = true;
-                _this.CanShowRequestHeaderGrid = true;
-                _this.CanShowSubSelectionGrid = true;
-                var conInfoJson = x.conInfo;
+                IsLoadedFromDb = true;
+                CanShowRequestHeaderGrid = true;
+                CanShowSubSelectionGrid = true;
+                var conInfoJson = entry.conInfo;
                 // The stored connection is kept as JSON, and only its request headers feed the new
                 // connection.
                 var jsonConInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<ConnectionInfo>(conInfoJson);
                 // The connection is made to the selected address with the stored headers, and only
                 // the first item of the result is kept as the current connection info.
-                var conInfoReturn = HubPool.connect(selectedUri, jsonConInfo.reqHeaders, new global::Bootstrap.gf.hd(x));
+                var conInfoReturn = HubPool.connect(selectedUri, jsonConInfo.reqHeaders, new global::Bootstrap.AddUrlDialog.StoredEventsSetter(entry));
                 var ci = conInfoReturn.Item1;
                 conInfo = Microsoft.FSharp.Core.FSharpOption<ConnectionInfo>.Some(ci);
                 // Hubs are refreshed before headers, and both read conInfo, so conInfo must
                 // already be Some at this point.
-                _this.updateHubSelection();
-                _this.updateReqHeaders();
-                return;
+                updateHubSelection();
+                updateReqHeaders();
             }
         }
 
@@ -624,13 +601,11 @@ namespace BraviNo.Tresi
             }
             set
             {
-                var _this = this;
                 this.RaiseAndSetIfChanged<HubInfoSelection>(ref currentSelectedHub, value, "CurrentSelectedHub");
                 // The add-client-method command depends on the selected hub, the method name and
                 // the argument count, so any change to one of them asks the command to re-check
                 // whether it can run.
                 addClientMethodCommand.RaiseCanExecuteChanged();
-                return;
             }
         }
 
@@ -727,6 +702,5 @@ namespace BraviNo.Tresi
             }
             this.OnPropertyChanged("ConnectionRequestHeaders");
         }
-        #endregion
     }
 }

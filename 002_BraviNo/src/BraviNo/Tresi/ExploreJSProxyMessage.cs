@@ -48,7 +48,7 @@ namespace BraviNo.Tresi
       // Values are stored as given, with no null checks, so a null source or connection info is
       // possible.
       this.connectionInfo = conInfo;
-      this.source = ((string) source);
+      this.source = source;
       this.openConnectionImmediately = openConnectionImmediately;
     }
     
@@ -69,7 +69,7 @@ namespace BraviNo.Tresi
         // + 0 = -1640531526.
         hash = -1640531527 + ((this.openConnectionImmediately ? 1 : 0) + ((hash << 6) + (hash >> 2)));
         // A null source hashes as 0, so null and non-null sources both stay hashable.
-        hash = -1640531527 + ((((string) this.source == null) ? 0 : ((string) this.source).GetHashCode()) + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + (((this.source == null) ? 0 : this.source.GetHashCode()) + ((hash << 6) + (hash >> 2)));
         // The connection info hash goes through the supplied comparer, so hashing matches
         // Equals(object, comp) for the same comparer.
         hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<BraviNo.BraviNoHost.ContractInspection.Data.ConnectionInfo>(comp, this.connectionInfo) + ((hash << 6) + (hash >> 2)));
@@ -97,13 +97,13 @@ namespace BraviNo.Tresi
         if (that != null)
          {
           // Fields are checked in declaration order and the first mismatch returns false.
-          if (true && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<BraviNo.BraviNoHost.ContractInspection.Data.ConnectionInfo>(comp, this.connectionInfo, that.connectionInfo))
+          if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<BraviNo.BraviNoHost.ContractInspection.Data.ConnectionInfo>(comp, this.connectionInfo, that.connectionInfo))
            {
             // string.Equals counts two null sources as equal, which matches the hash giving both
             // 0.
-            if (true && string.Equals(this.source, that.source))
+            if (string.Equals(this.source, that.source))
              {
-              if (true && this.openConnectionImmediately == that.openConnectionImmediately)
+              if (this.openConnectionImmediately == that.openConnectionImmediately)
                {
                 return true;
               }
@@ -140,14 +140,13 @@ namespace BraviNo.Tresi
        {
         if (obj != null)
          {
-          ExploreJSProxyMessage that = ((ExploreJSProxyMessage) obj);
           // Typed equality compares the connection info with F#'s equivalence-relation equality,
           // not a caller-supplied comparer.
-          if (true && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<BraviNo.BraviNoHost.ContractInspection.Data.ConnectionInfo>(this.connectionInfo, that.connectionInfo))
+          if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<BraviNo.BraviNoHost.ContractInspection.Data.ConnectionInfo>(this.connectionInfo, obj.connectionInfo))
            {
-            if (true && string.Equals(this.source, that.source))
+            if (string.Equals(this.source, obj.source))
              {
-              if (true && this.openConnectionImmediately == that.openConnectionImmediately)
+              if (this.openConnectionImmediately == obj.openConnectionImmediately)
                {
                 return true;
               }
