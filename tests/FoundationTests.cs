@@ -38,13 +38,13 @@ namespace BraviNo.Tests
             {
                 Logger.log(Log.NewInfo("started"));
                 Logger.log(Log.NewWarning("slow"));
-                Logger.log(Log.NewError2("broken"));
+                Logger.log(Log.NewError("broken"));
                 ConnectionTests.WaitFor(() => entries.Count == 3);
             }
             Assert.StartsWith("INFO: ", ((Log.Info)entries[0]).msg);
             Assert.EndsWith(": started" + Environment.NewLine, ((Log.Info)entries[0]).msg);
             Assert.StartsWith("WARN: ", ((Log.Warning)entries[1]).msg);
-            Assert.StartsWith("ERROR: ", ((Log.Error2)entries[2]).msg);
+            Assert.StartsWith("ERROR: ", ((Log.Error)entries[2]).msg);
         }
     }
 }

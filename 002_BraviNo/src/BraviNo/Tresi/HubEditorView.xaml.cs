@@ -432,9 +432,9 @@ namespace BraviNo.Tresi
             {
                 this.callback = callback;
             }
-            internal void Invoke(Object delegateArg0, RoutedPropertyChangedEventArgs<Object> delegateArg1)
+            internal void Invoke(Object sender, RoutedPropertyChangedEventArgs<Object> args)
             {
-                FSharpFunc<object, RoutedPropertyChangedEventArgs<Object>>.InvokeFast(callback, delegateArg0, delegateArg1);
+                FSharpFunc<object, RoutedPropertyChangedEventArgs<Object>>.InvokeFast(callback, sender, args);
             }
         }
         /// <summary>
@@ -503,9 +503,9 @@ namespace BraviNo.Tresi
             {
                 this.callback = callback;
             }
-            internal void Invoke(Object delegateArg0, RoutedPropertyChangedEventArgs<Object> delegateArg1)
+            internal void Invoke(Object sender, RoutedPropertyChangedEventArgs<Object> args)
             {
-                FSharpFunc<object, RoutedPropertyChangedEventArgs<Object>>.InvokeFast(callback, delegateArg0, delegateArg1);
+                FSharpFunc<object, RoutedPropertyChangedEventArgs<Object>>.InvokeFast(callback, sender, args);
             }
         }
         internal sealed class StateTreeHandlerFactory : FSharpFunc<FSharpFunc<object, FSharpFunc<RoutedPropertyChangedEventArgs<Object>, Unit>>, RoutedPropertyChangedEventHandler<Object>>
@@ -570,9 +570,9 @@ namespace BraviNo.Tresi
             {
                 this.callback = callback;
             }
-            internal void Invoke(Object delegateArg0, SelectionChangedEventArgs delegateArg1)
+            internal void Invoke(Object sender, SelectionChangedEventArgs args)
             {
-                FSharpFunc<object, SelectionChangedEventArgs>.InvokeFast(callback, delegateArg0, delegateArg1);
+                FSharpFunc<object, SelectionChangedEventArgs>.InvokeFast(callback, sender, args);
             }
         }
         internal sealed class ArgListHandlerFactory : FSharpFunc<FSharpFunc<object, FSharpFunc<SelectionChangedEventArgs, Unit>>, SelectionChangedEventHandler>
@@ -633,9 +633,9 @@ namespace BraviNo.Tresi
             {
                 this.callback = callback;
             }
-            internal void Invoke(Object delegateArg0, RoutedPropertyChangedEventArgs<Object> delegateArg1)
+            internal void Invoke(Object sender, RoutedPropertyChangedEventArgs<Object> args)
             {
-                FSharpFunc<object, RoutedPropertyChangedEventArgs<Object>>.InvokeFast(callback, delegateArg0, delegateArg1);
+                FSharpFunc<object, RoutedPropertyChangedEventArgs<Object>>.InvokeFast(callback, sender, args);
             }
         }
         internal sealed class MethodTreeHandlerFactory : FSharpFunc<FSharpFunc<object, FSharpFunc<RoutedPropertyChangedEventArgs<Object>, Unit>>, RoutedPropertyChangedEventHandler<Object>>

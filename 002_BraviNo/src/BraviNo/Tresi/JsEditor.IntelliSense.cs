@@ -54,10 +54,10 @@ namespace BraviNo.Tresi {
             public RoutedEventWrapper(global::Microsoft.FSharp.Core.FSharpFunc<object, global::Microsoft.FSharp.Core.FSharpFunc<System.Windows.RoutedEventArgs, global::Microsoft.FSharp.Core.Unit>> callback) {
                 this.callback = callback;
             }
-            internal void Invoke(object delegateArg0, System.Windows.RoutedEventArgs delegateArg1) {
+            internal void Invoke(object sender, System.Windows.RoutedEventArgs args) {
                 // InvokeFast applies both arguments in one call rather than building the
                 // intermediate partially applied function.
-                global::Microsoft.FSharp.Core.FSharpFunc<object, System.Windows.RoutedEventArgs>.InvokeFast<global::Microsoft.FSharp.Core.Unit>(this.callback, delegateArg0, delegateArg1);
+                global::Microsoft.FSharp.Core.FSharpFunc<object, System.Windows.RoutedEventArgs>.InvokeFast<global::Microsoft.FSharp.Core.Unit>(this.callback, sender, args);
             }
         }
         

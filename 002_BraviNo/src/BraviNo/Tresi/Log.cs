@@ -8,7 +8,7 @@ using Microsoft.FSharp.Core;
 namespace BraviNo.Tresi;
 
 /// <summary>
-/// Closed set of three cases: Info (tag 0), Error2 (tag 1) and Warning (tag 2). Equality, ordering
+/// Closed set of three cases: Info (tag 0), Error (tag 1) and Warning (tag 2). Equality, ordering
 /// and hashing all look at the case first and the message second, so two entries match only when
 /// both agree.
 /// </summary>
@@ -42,13 +42,13 @@ public abstract class Log : IEquatable<Log>, IStructuralEquatable, IComparable<L
 	[SpecialName]
 	[DebuggerTypeProxy(typeof(ErrorDebugView))]
 	[DebuggerDisplay("{__DebugDisplay(),nq}")]
-	public class Error2 : Log
+	public class Error : Log
 	{
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		internal readonly string _msg;
 
 		[DebuggerNonUserCode]
-		internal Error2(string _msg)
+		internal Error(string _msg)
 		{
 			this._msg = _msg;
 		}
@@ -80,11 +80,11 @@ public abstract class Log : IEquatable<Log>, IStructuralEquatable, IComparable<L
 
 	[DebuggerNonUserCode]
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	public int Tag => (!(this is Warning)) ? ((this is Error2) ? 1 : 0) : 2;
+	public int Tag => (!(this is Warning)) ? ((this is Error) ? 1 : 0) : 2;
 
 	[DebuggerNonUserCode]
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	public bool IsError2 => this is Error2;
+	public bool IsError => this is Error;
 
 	[DebuggerNonUserCode]
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -95,9 +95,9 @@ public abstract class Log : IEquatable<Log>, IStructuralEquatable, IComparable<L
 	public bool IsWarning => this is Warning;
 
 	[CompilationMapping(SourceConstructFlags.UnionCase, 1)]
-	public static Log NewError2(string _msg)
+	public static Log NewError(string _msg)
 	{
-		return new Error2(_msg);
+		return new Error(_msg);
 	}
 
 	[CompilationMapping(SourceConstructFlags.UnionCase, 2)]
@@ -126,18 +126,18 @@ public abstract class Log : IEquatable<Log>, IStructuralEquatable, IComparable<L
 			{
 				// Tags are taken for both sides. Only when they match is it valid to cast obj to
 				// this case's type below.
-				int num = (!(this is Warning)) ? ((this is Error2) ? 1 : 0) : 2;
-				int num2 = (obj is Warning) ? 2 : ((obj is Error2) ? 1 : 0);
+				int num = (!(this is Warning)) ? ((this is Error) ? 1 : 0) : 2;
+				int num2 = (obj is Warning) ? 2 : ((obj is Error) ? 1 : 0);
 				if (num == num2)
 				{
 					if (!(this is Info info))
 					{
-						if (this is Error2 error)
+						if (this is Error error)
 						{
 							// Messages compare ordinally, so culture and letter case settings
 							// never change the order. A null message sorts before any non-null
 							// one.
-							return string.CompareOrdinal(error._msg, ((Error2)obj)._msg);
+							return string.CompareOrdinal(error._msg, ((Error)obj)._msg);
 						}
 						if (!(this is Warning warning))
 						{
@@ -170,17 +170,17 @@ public abstract class Log : IEquatable<Log>, IStructuralEquatable, IComparable<L
 		Log log = (Log)obj;
 		if (this != null)
 		{
-			if ((object)log != null)
+			if (log != null)
 			{
-				int num = (!(this is Warning)) ? ((this is Error2) ? 1 : 0) : 2;
-				int num2 = (!(log is Warning)) ? ((log is Error2) ? 1 : 0) : 2;
+				int num = (!(this is Warning)) ? ((this is Error) ? 1 : 0) : 2;
+				int num2 = (!(log is Warning)) ? ((log is Error) ? 1 : 0) : 2;
 				if (num == num2)
 				{
 					if (!(this is Info info))
 					{
-						if (this is Error2 error)
+						if (this is Error error)
 						{
-							return string.CompareOrdinal(error._msg, ((Error2)log)._msg);
+							return string.CompareOrdinal(error._msg, ((Error)log)._msg);
 						}
 						if (!(this is Warning warning))
 						{
@@ -194,7 +194,7 @@ public abstract class Log : IEquatable<Log>, IStructuralEquatable, IComparable<L
 			}
 			return 1;
 		}
-		return ((object)log != null) ? (-1) : 0;
+		return (log != null) ? (-1) : 0;
 	}
 
 	public int GetHashCode(IEqualityComparer comp)
@@ -204,11 +204,11 @@ public abstract class Log : IEquatable<Log>, IStructuralEquatable, IComparable<L
 			int num = 0;
 			if (!(this is Info info))
 			{
-				if (this is Error2 error)
+				if (this is Error error)
 				{
 					num = 1;
 					// The message hash is mixed with a case offset of (tag << 6) + (tag >> 2),
-					// which is 0 for Info, 64 for Error2 and 128 for Warning, then added to
+					// which is 0 for Info, 64 for Error and 128 for Warning, then added to
 					// -1640531527. A null message counts as 0, so entries that are Equal always
 					// hash the same.
 					return -1640531527 + ((((error._msg == null) ? 0 : error._msg.GetHashCode()) + ((num << 6) + (num >> 2))) | 0);
@@ -239,16 +239,16 @@ public abstract class Log : IEquatable<Log>, IStructuralEquatable, IComparable<L
 			// Objects that are not a Log are never equal, and comp is not consulted.
 			if (obj is Log log)
 			{
-				int num = (!(this is Warning)) ? ((this is Error2) ? 1 : 0) : 2;
-				int num2 = (!(log is Warning)) ? ((log is Error2) ? 1 : 0) : 2;
+				int num = (!(this is Warning)) ? ((this is Error) ? 1 : 0) : 2;
+				int num2 = (!(log is Warning)) ? ((log is Error) ? 1 : 0) : 2;
 				if (num == num2)
 				{
 					if (!(this is Info info))
 					{
-						if (this is Error2 error)
+						if (this is Error error)
 						{
 							// string.Equals is ordinal and treats two null messages as equal.
-							return string.Equals(error._msg, ((Error2)log)._msg);
+							return string.Equals(error._msg, ((Error)log)._msg);
 						}
 						if (!(this is Warning warning))
 						{
@@ -271,15 +271,15 @@ public abstract class Log : IEquatable<Log>, IStructuralEquatable, IComparable<L
 		{
 			if (obj != null)
 			{
-				int num = (!(this is Warning)) ? ((this is Error2) ? 1 : 0) : 2;
-				int num2 = (!(obj is Warning)) ? ((obj is Error2) ? 1 : 0) : 2;
+				int num = (!(this is Warning)) ? ((this is Error) ? 1 : 0) : 2;
+				int num2 = (!(obj is Warning)) ? ((obj is Error) ? 1 : 0) : 2;
 				if (num == num2)
 				{
 					if (!(this is Info info))
 					{
-						if (this is Error2 error)
+						if (this is Error error)
 						{
-							return string.Equals(error._msg, ((Error2)obj)._msg);
+							return string.Equals(error._msg, ((Error)obj)._msg);
 						}
 						if (!(this is Warning warning))
 						{
@@ -308,7 +308,7 @@ public abstract class Log : IEquatable<Log>, IStructuralEquatable, IComparable<L
 
 	/// <summary>
 	/// Being internal, this keeps other assemblies from adding cases. Instances come from NewInfo,
-	/// NewError2 and NewWarning.
+	/// NewError and NewWarning.
 	/// </summary>
 	[DebuggerNonUserCode]
 	internal Log()
@@ -346,10 +346,10 @@ public abstract class Log : IEquatable<Log>, IStructuralEquatable, IComparable<L
 		public string msg => _obj._msg;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		internal Error2 _obj;
+		internal Error _obj;
 
 		[DebuggerNonUserCode]
-		public ErrorDebugView(Error2 obj)
+		public ErrorDebugView(Error obj)
 		{
 			_obj = obj;
 		}

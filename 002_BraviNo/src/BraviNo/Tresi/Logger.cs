@@ -72,15 +72,15 @@ namespace BraviNo.Tresi
         }
 
         /// <summary>
-        /// Any case other than Warning or Error2 is cast to Info and throws if it is something
+        /// Any case other than Warning or Error is cast to Info and throws if it is something
         /// else.
         /// </summary>
         internal static Log PrefixWithTimestamp(Log value)
         {
             if (value is Log.Warning warning)
                 return Log.NewWarning("WARN: " + DateTime.Now.ToString() + ": " + warning._msg + Environment.NewLine);
-            if (value is Log.Error2 error)
-                return Log.NewError2("ERROR: " + DateTime.Now.ToString() + ": " + error._msg + Environment.NewLine);
+            if (value is Log.Error error)
+                return Log.NewError("ERROR: " + DateTime.Now.ToString() + ": " + error._msg + Environment.NewLine);
 
             var info = (Log.Info)value;
             return Log.NewInfo("INFO: " + DateTime.Now.ToString() + ": " + info._msg + Environment.NewLine);

@@ -56,7 +56,7 @@ namespace BraviNo.Tresi
 
             var log = (TextDocument)console.Value;
             openMethodDisposable = new CompositeDisposable(
-                listen<Log>(l => logDocument.Text += l is Log.Error2 e ? e.msg : l is Log.Warning w ? w.msg : ((Log.Info)l).msg),
+                listen<Log>(l => logDocument.Text += l is Log.Error e ? e.msg : l is Log.Warning w ? w.msg : ((Log.Info)l).msg),
                 listen<HttpRequestMessage>(r => log.Text += "REQUEST " + r + Environment.NewLine),
                 listen<HttpResponseMessage>(r => log.Text += "RESPONSE " + r + Environment.NewLine),
                 listen<OpenMethodMessage>(m => tryAddTab(new TabDocument(m.HubMethod.name, RequestEditorView.create(m.Url, m.Hub, m.HubMethod)), m.Url + "/" + m.Hub.hubName + "." + m.HubMethod.name)),
@@ -93,7 +93,7 @@ namespace BraviNo.Tresi
                 }
                 catch (Exception ex)
                 {
-                    Logger.log(Log.NewError2(ex.GetBaseException().Message));
+                    Logger.log(Log.NewError(ex.GetBaseException().Message));
                 }
                 var now = HubPool.isConnected(url);
                 ConnectionImage = now ? "Images/connected.png" : "Images/disconnected.png";
@@ -119,7 +119,7 @@ namespace BraviNo.Tresi
                 }
                 catch (Exception ex)
                 {
-                    Logger.log(Log.NewError2(ex.GetBaseException().Message));
+                    Logger.log(Log.NewError(ex.GetBaseException().Message));
                 }
             });
         }
@@ -131,7 +131,7 @@ namespace BraviNo.Tresi
         {
             File.Copy(file, LicenseBoss.licenseFile, true);
             var check = LicenseBoss.checkLicenseFile(LicenseBoss.licenseFile);
-            PrettyBoxView.show("License", check.Item1 ? Log.NewInfo(check.Item2 + " Restart Tresi to use it.") : Log.NewError2(check.Item2));
+            PrettyBoxView.show("License", check.Item1 ? Log.NewInfo(check.Item2 + " Restart Tresi to use it.") : Log.NewError(check.Item2));
         }
     }
 

@@ -97,10 +97,10 @@ namespace BraviNo.Tresi
       /// Invoked by WPF with the sender and event arguments; both are forwarded to the curried
       /// callback in one call.
       /// </summary>
-      internal void Invoke(object delegateArg0, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs delegateArg1)
+      internal void Invoke(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs args)
       {
         // The Unit result carries no value and is discarded.
-        _ = Microsoft.FSharp.Core.FSharpFunc<object, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs>.InvokeFast<Microsoft.FSharp.Core.Unit>(this.callback, delegateArg0, delegateArg1);
+        _ = Microsoft.FSharp.Core.FSharpFunc<object, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs>.InvokeFast<Microsoft.FSharp.Core.Unit>(this.callback, sender, args);
       }
     }
     [System.Serializable()]
@@ -131,7 +131,7 @@ namespace BraviNo.Tresi
         // the log entry would be written and the process would still terminate.
         arg.Handled = true;
         // ToString includes the type, message and stack trace, together with any inner exceptions.
-        Logger.log(Log.NewError2(arg.Exception.ToString()));
+        Logger.log(Log.NewError(arg.Exception.ToString()));
         return null;
       }
     }
@@ -186,9 +186,9 @@ namespace BraviNo.Tresi
       {
         this.callback = callback;
       }
-      internal void Invoke(object delegateArg0, System.Windows.Navigation.NavigationEventArgs delegateArg1)
+      internal void Invoke(object sender, System.Windows.Navigation.NavigationEventArgs args)
       {
-        _ = Microsoft.FSharp.Core.FSharpFunc<object, System.Windows.Navigation.NavigationEventArgs>.InvokeFast<Microsoft.FSharp.Core.Unit>(this.callback, delegateArg0, delegateArg1);
+        _ = Microsoft.FSharp.Core.FSharpFunc<object, System.Windows.Navigation.NavigationEventArgs>.InvokeFast<Microsoft.FSharp.Core.Unit>(this.callback, sender, args);
       }
     }
     [System.Serializable()]

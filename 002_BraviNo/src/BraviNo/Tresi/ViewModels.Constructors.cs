@@ -170,8 +170,8 @@ namespace BraviNo.Tresi
         public PrettyBoxViewModel(string title, Log message)
         {
             this.title = title;
-            msg = message is Log.Error2 e ? e.msg : message is Log.Warning w ? w.msg : ((Log.Info)message).msg;
-            color = message.IsError2 ? "Red" : message.IsWarning ? "DarkOrange" : "Black";
+            msg = message is Log.Error e ? e.msg : message is Log.Warning w ? w.msg : ((Log.Info)message).msg;
+            color = message.IsError ? "Red" : message.IsWarning ? "DarkOrange" : "Black";
         }
     }
 

@@ -227,7 +227,7 @@ namespace BraviNo.Tresi
             ((Button)window.FindName("registerButton")).Click += (s, e) =>
             {
                 var ok = vm.registerLicense(lic);
-                PrettyBoxView.show("Registration", ok ? Log.NewInfo("Your license is registered.") : Log.NewError2("The license could not be registered. Please try again later."));
+                PrettyBoxView.show("Registration", ok ? Log.NewInfo("Your license is registered.") : Log.NewError("The license could not be registered. Please try again later."));
                 if (ok) window.DialogResult = true;
             };
             return window;
