@@ -34,7 +34,7 @@ namespace Bootstrap
         this.Field = fi;
       }
       public override HttpRequestMessage Invoke(HttpRequestMessageWrapper wrapper) {
-        return (HttpRequestMessage)this.Field.GetValue((object)wrapper);
+        return (HttpRequestMessage)this.Field.GetValue(wrapper);
       }
     }
     
@@ -52,7 +52,7 @@ namespace Bootstrap
         this.Field = fi;
       }
       public override HttpResponseMessage Invoke(HttpResponseMessageWrapper wrapper) {
-        return (HttpResponseMessage)this.Field.GetValue((object)wrapper);
+        return (HttpResponseMessage)this.Field.GetValue(wrapper);
       }
     }
     
@@ -65,10 +65,10 @@ namespace Bootstrap
     internal sealed class PumpLoopClosure {
       
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      public RawHttp @this;
+      public RawHttp rawHttp;
       
       internal void Invoke() {
-        RawHttpPump.RunPumpLoop(this.@this, null);
+        RawHttpPump.RunPumpLoop(this.rawHttp, null);
       }
     }
     
@@ -119,18 +119,16 @@ namespace Bootstrap
     /// Moves at most one request per call. Returns true when one was moved and false when the queue
     /// was empty.
     /// </summary>
-    internal static bool PumpRequest(RawHttp @this, Unit unitVar0){
-      RawHttp x = @this;
+    internal static bool PumpRequest(RawHttp rawHttp, Unit unitVar0){
       bool bRes;
       IRequest[] taken;
-      lock (x.ringReq) taken = x.ringReq.Count > 0 ? x.ringReq.Dequeue(1) : null;
+      lock (rawHttp.ringReq) taken = rawHttp.ringReq.Count > 0 ? rawHttp.ringReq.Dequeue(1) : null;
       if (taken != null)
       {
           // Takes one item. The cast below throws if a request other than
           // HttpRequestMessageWrapper was queued.
-          IRequest ireq = taken[0];
-          HttpRequestMessageWrapper req = (HttpRequestMessageWrapper)ireq;
-          HttpRequestMessage hmsg = x.getHttpRequestMessage.Invoke(req);
+          HttpRequestMessageWrapper req = (HttpRequestMessageWrapper)taken[0];
+          HttpRequestMessage hmsg = rawHttp.getHttpRequestMessage.Invoke(req);
           ((FSharpx.Control.ReplaySubject<object>)Logger.cache.Invoke(typeof(HttpRequestMessage))).OnNext(hmsg);
           System.Threading.Thread.Sleep(1);
           bRes = true;
@@ -148,17 +146,15 @@ namespace Bootstrap
     /// <summary>
     /// Same as PumpRequest, but the pause on an empty queue is longer, at 50 ms.
     /// </summary>
-    internal static bool PumpResponse(RawHttp @this, Unit unitVar0){
+    internal static bool PumpResponse(RawHttp rawHttp, Unit unitVar0){
       
-            RawHttp x = @this;
             bool bRes;
             IResponse[] taken;
-            lock (x.ringResp) taken = x.ringResp.Count > 0 ? x.ringResp.Dequeue(1) : null;
+            lock (rawHttp.ringResp) taken = rawHttp.ringResp.Count > 0 ? rawHttp.ringResp.Dequeue(1) : null;
             if (taken != null)
             {
-                IResponse iresp = taken[0];
-                HttpResponseMessageWrapper resp = (HttpResponseMessageWrapper)iresp;
-                HttpResponseMessage hmsg = x.getHttpResponseMessage.Invoke(resp);
+                HttpResponseMessageWrapper resp = (HttpResponseMessageWrapper)taken[0];
+                HttpResponseMessage hmsg = rawHttp.getHttpResponseMessage.Invoke(resp);
                 ((FSharpx.Control.ReplaySubject<object>)Logger.cache.Invoke(typeof(HttpResponseMessage))).OnNext(hmsg);
                 System.Threading.Thread.Sleep(1);
                 bRes = true;
@@ -177,15 +173,14 @@ namespace Bootstrap
     /// are empty, so stopping takes effect only between passes and what was queued still reaches
     /// the listeners. The return values are not used to change the pace.
     /// </summary>
-    internal static void RunPumpLoop(RawHttp @this, Unit unitVar0) {
+    internal static void RunPumpLoop(RawHttp rawHttp, Unit unitVar0) {
       while (true) {
-        RawHttp x = @this;
-        if (!x.canContinue && x.ringReq.Count == 0 && x.ringResp.Count == 0) {
+        if (!rawHttp.canContinue && rawHttp.ringReq.Count == 0 && rawHttp.ringResp.Count == 0) {
           break;
         }
         
-        bool b = x.read1Request();
-        b = x.read1Response();
+        rawHttp.read1Request();
+        rawHttp.read1Response();
       }
     }
   }
@@ -197,14 +192,14 @@ namespace Bootstrap
     /// exactly. The comparison is case-sensitive and ordinal.
     /// </summary>
     internal static bool HasMatchingCookie(HubCon x, string name, string value, string domain, string path, Unit unitVar0){
-    return Microsoft.FSharp.Collections.ListModule.TryFind<Cookie>((FSharpFunc<Cookie, bool>) new ConnectionEvents.CookieMatcher(name, value, domain, path), Microsoft.FSharp.Collections.SeqModule.ToList<Cookie>((IEnumerable<Cookie>) new ConnectionEvents.CookieSequence(x, (Cookie) null, (IEnumerator<Cookie>) null, 0, (Cookie) null))) != null;
+    return Microsoft.FSharp.Collections.ListModule.TryFind<Cookie>(new ConnectionEvents.CookieMatcher(name, value, domain, path), Microsoft.FSharp.Collections.SeqModule.ToList<Cookie>(new ConnectionEvents.CookieSequence(x, null, null, 0, null))) != null;
     }
     
     [Serializable]
     [CompilationMapping(SourceConstructFlags.Closure)]
     internal sealed class LogErrorHandler {
       internal void Invoke(Exception exc) {
-        Logger.log(Log.NewError2(exc.ToString()));
+        Logger.log(Log.NewError(exc.ToString()));
       }
     }
     
@@ -231,10 +226,7 @@ namespace Bootstrap
       /// Logs the state change as "Old -&gt; New".
       /// </summary>
       internal void Invoke(StateChange change) {
-          ConnectionState a = change.OldState;
-          string b =a.ToString() + " -> ";
-          a = change.NewState;
-          Logger.log(Log.NewInfo(b + a.ToString()));
+          Logger.log(Log.NewInfo(change.OldState.ToString() + " -> " + change.NewState.ToString()));
       }
     }
     
@@ -375,41 +367,41 @@ namespace Bootstrap
       public override int GenerateNext(ref IEnumerable<Cookie> next) {
         if (State == 3)
         {
-            current = (Cookie)null;
-            return 0x0;
+            current = null;
+            return 0;
         }
         
         if (State != 1)
         {
             if (State == 2)
             {
-                LastCookie = (Cookie)null;
+                LastCookie = null;
             }
             else
             {
                 // Cookies are read from the container only on the first step. A Url that is not an
                 // absolute URI makes the Uri constructor throw.
                 CookieCollection a = Hub.CookieContainer.GetCookies(new System.Uri(Hub.Url));
-                @enum = Microsoft.FSharp.Core.CompilerServices.RuntimeHelpers.EnumerateFromFunctions<IEnumerator, Cookie>((FSharpFunc<Unit, IEnumerator>) new ConnectionEvents.CookieEnumeratorFactory(a), (FSharpFunc<IEnumerator, bool>) new ConnectionEvents.EnumeratorMoveNext(), (FSharpFunc<IEnumerator, Cookie>) new ConnectionEvents.EnumeratorCurrent()).GetEnumerator();
-                State = 0x1;
+                @enum = Microsoft.FSharp.Core.CompilerServices.RuntimeHelpers.EnumerateFromFunctions<IEnumerator, Cookie>(new ConnectionEvents.CookieEnumeratorFactory(a), new ConnectionEvents.EnumeratorMoveNext(), new ConnectionEvents.EnumeratorCurrent()).GetEnumerator();
+                State = 1;
             }
             
             if (@enum.MoveNext())
             {
                 LastCookie = @enum.Current;
-                State = 0x2;
+                State = 2;
                 current = LastCookie;
-                return 0x1;
+                return 1;
             }
         }
         
         // Reached when the cookies run out. The enumerator is disposed and the state is locked at
         // 3, so later calls return 0.
-        State = 0x3;
+        State = 3;
         LanguagePrimitives.IntrinsicFunctions.Dispose<IEnumerator<Cookie>>(@enum);
-        @enum = (IEnumerator<Cookie>)null;
-        current = (Cookie)null;
-        return 0x0;
+        @enum = null;
+        current = null;
+        return 0;
       }
       
       /// <summary>
@@ -418,17 +410,17 @@ namespace Bootstrap
       /// </summary>
       public override void Close() {
           Exception error = null;
-          while (State != 0x3)
+          while (State != 3)
           {
               try
               {
-                  if (State != 0x0)
+                  if (State != 0)
                   {
-                      State = 0x3;
+                      State = 3;
                       LanguagePrimitives.IntrinsicFunctions.Dispose<IEnumerator<Cookie>>(@enum);
                   }
-                  State = 0x3;
-                  current = (Cookie)null;
+                  State = 3;
+                  current = null;
               }
               catch (Exception e)
               {
@@ -446,8 +438,8 @@ namespace Bootstrap
           {
               switch (State)
               {
-                  case 0x0:
-                  case 0x3:
+                  case 0:
+                  case 3:
                       return false;
                   default:
                       return true;
@@ -463,7 +455,7 @@ namespace Bootstrap
       [DebuggerNonUserCode]
       public override IEnumerator<Cookie> GetFreshEnumerator() {
         // Every new enumeration starts at state 0 and reads the cookie container again.
-        return new ConnectionEvents.CookieSequence(Hub, (Cookie)null, (IEnumerator<Cookie>)null, 0x0, (Cookie)null);
+        return new ConnectionEvents.CookieSequence(Hub, null, null, 0, null);
       }
     }
   }
@@ -475,11 +467,11 @@ namespace Bootstrap
         [Serializable]
         internal sealed class ScopeVariableSetter : FSharpFunc<Tuple<string, object>, Unit> {
             
-            public Microsoft.Scripting.Hosting.ScriptScope temp;
+            public Microsoft.Scripting.Hosting.ScriptScope scope;
             
             [DebuggerNonUserCode]
-            internal ScopeVariableSetter(Microsoft.Scripting.Hosting.ScriptScope temp) {
-                this.temp = temp;
+            internal ScopeVariableSetter(Microsoft.Scripting.Hosting.ScriptScope scope) {
+                this.scope = scope;
             }
             
             /// <summary>
@@ -489,7 +481,7 @@ namespace Bootstrap
             public override Unit Invoke(Tuple<string, object> tupledArg) {
                 string k = tupledArg.Item1;
                 object v = tupledArg.Item2;
-                this.temp.SetVariable(k, v);
+                this.scope.SetVariable(k, v);
                 return null;
             }
         }

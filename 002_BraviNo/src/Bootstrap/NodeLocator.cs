@@ -8,16 +8,16 @@ namespace Bootstrap
         internal static global::BraviNo.Tresi.ConnectionViewModel FindConnection(object node)
         {
             
-            while (((object)node) != null)
+            while (node != null)
             {
                 // The type check comes before the TreeItemViewModel check, so a connection node
                 // ends the walk even if it is also a tree item.
-                if ((node is global::BraviNo.Tresi.ConnectionViewModel ? 1 : 0) != 0)
+                if (node is global::BraviNo.Tresi.ConnectionViewModel)
                 {
                     return node as global::BraviNo.Tresi.ConnectionViewModel;
                 }
             
-                if (!((node is global::BraviNo.Tresi.TreeItemViewModel ? 1 : 0) != 0))
+                if (!(node is global::BraviNo.Tresi.TreeItemViewModel))
                 {
                     throw new Exception("Unknown node");
                 }
@@ -34,16 +34,16 @@ namespace Bootstrap
         internal static global::BraviNo.Tresi.HubInfo FindHubInfo(object node)
         {
             
-            while (((object)node) != null)
+            while (node != null)
             {
                 // Same walk as FindConnection, but it stops at a hub service and returns its
                 // HubInfo.
-                if ((node is global::BraviNo.Tresi.HubServiceViewModel ? 1 : 0) != 0)
+                if (node is global::BraviNo.Tresi.HubServiceViewModel)
                 {
                     return ((global::BraviNo.Tresi.HubServiceViewModel)node).HubInfo;
                 }
             
-                if (!((node is global::BraviNo.Tresi.TreeItemViewModel ? 1 : 0) != 0))
+                if (!(node is global::BraviNo.Tresi.TreeItemViewModel))
                 {
                     throw new Exception("Unknown node");
                 }

@@ -19,19 +19,19 @@ using System.IO;
 /// </summary>
 internal static class UpdateActions {
   internal static FSharpFunc<T, Unit> RunUpdateInBackground<T> (System.Action<string> log) {
-    return ((FSharpFunc<T, Unit>)(new UpdateActions.BackgroundUpdateFunction<T>(log)));
+    return new UpdateActions.BackgroundUpdateFunction<T>(log);
   }
   
   internal static FSharpFunc<T, Unit> LaunchFile<T> () {
-    return ((FSharpFunc<T, Unit>)(new UpdateActions.LaunchFileFunction<T>()));
+    return new UpdateActions.LaunchFileFunction<T>();
   }
   
   [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
   [Serializable, CompilationMapping(SourceConstructFlags.Closure)]
   internal sealed class UpdateStatusChecker {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    public AboutViewModel @this;
-    public FSharpRef<AboutViewModel> x;
+    public AboutViewModel viewModel;
+    public FSharpRef<AboutViewModel> viewModelRef;
     public IBraviNoLicense curLicence;
     internal void Invoke() {
       // Short pause before querying for an update; the check then blocks this thread until
@@ -40,9 +40,9 @@ internal static class UpdateActions {
       Tuple<bool, string> result = SoftwareUpdateBoss.hasUpdate(curLicence);
       string message = result.Item2;
       bool available = result.Item1;
-      ((AboutViewModel)@this).canUpdate = available;
+      viewModel.canUpdate = available;
       Logger.log(Log.NewInfo(message));
-      x.contents.OnPropertyChanged("CanUpdate");
+      viewModelRef.contents.OnPropertyChanged("CanUpdate");
     }
   }
   
@@ -76,10 +76,8 @@ internal static class UpdateActions {
       string message = result.Item2;
       bool installed = result.Item1;
       if (!installed) {
-        Logger.log(Log.NewError2(message));
-        return;
+        Logger.log(Log.NewError(message));
       }
-      
     }
   }
   
@@ -95,12 +93,9 @@ internal static class UpdateActions {
     /// </summary>
     internal void Invoke(System.Threading.Tasks.Task ts) {
       AggregateException error = ts.Exception;
-      if (!(error == null)) {
-        error = ts.Exception;
-        Logger.log(Log.NewError2(Utils.prettyPrintException(error, new System.Text.StringBuilder(), 2)));
-        return;
+      if (error != null) {
+        Logger.log(Log.NewError(Utils.prettyPrintException(error, new System.Text.StringBuilder(), 2)));
       }
-      
     }
   }
   
@@ -118,7 +113,7 @@ internal static class UpdateActions {
     /// blocked and never sees the outcome, which is only logged.
     /// </summary>
     public override Unit Invoke(T arg) {
-      System.Threading.Tasks.Task task = System.Threading.Tasks.Task.Run(new System.Action(new UpdateActions.DownloadAndInstallAction(log).Invoke)).ContinueWith(new System.Action<System.Threading.Tasks.Task>(new UpdateActions.LogTaskFailure().Invoke));
+      System.Threading.Tasks.Task.Run(new System.Action(new UpdateActions.DownloadAndInstallAction(log).Invoke)).ContinueWith(new System.Action<System.Threading.Tasks.Task>(new UpdateActions.LogTaskFailure().Invoke));
       return null;
     }
   }
@@ -145,11 +140,8 @@ internal static class UpdateActions {
     /// null, since ToString is called on it. Process.Start uses the shell association of the file.
     /// </summary>
     public override Unit Invoke(T arg) {
-      string exeDir = BraviNo.Tresi.Utils.exePath;
-      string path;
-      T fileName = arg;
-      path = Path.Combine(exeDir, fileName.ToString());
-      System.Diagnostics.Process process = System.Diagnostics.Process.Start(path);
+      string path = Path.Combine(BraviNo.Tresi.Utils.exePath, arg.ToString());
+      System.Diagnostics.Process.Start(path);
       return null;
     }
   }

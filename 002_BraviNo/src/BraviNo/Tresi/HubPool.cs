@@ -298,7 +298,7 @@ namespace BraviNo.Tresi
         public void StartMonitor()
         {
             if (Interlocked.Exchange(ref started, 1) == 1) return;
-            new Thread(new RawHttpPump.PumpLoopClosure { @this = this }.Invoke) { IsBackground = true, Name = "RawHttpPump" }.Start();
+            new Thread(new RawHttpPump.PumpLoopClosure { rawHttp = this }.Invoke) { IsBackground = true, Name = "RawHttpPump" }.Start();
         }
     }
 

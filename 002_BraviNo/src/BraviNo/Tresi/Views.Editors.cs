@@ -202,7 +202,7 @@ namespace BraviNo.Tresi
         public static Window create()
         {
             var vm = new AboutViewModel();
-            var checker = new Bootstrap.UpdateActions.UpdateStatusChecker { @this = vm, x = new Microsoft.FSharp.Core.FSharpRef<AboutViewModel>(vm), curLicence = LicenseBoss.currentLicense };
+            var checker = new Bootstrap.UpdateActions.UpdateStatusChecker { viewModel = vm, viewModelRef = new Microsoft.FSharp.Core.FSharpRef<AboutViewModel>(vm), curLicence = LicenseBoss.currentLicense };
             System.Threading.Tasks.Task.Run(new System.Action(checker.Invoke));
             return Dialogs.dialog(@"<Window NAMESPACES Title=""About Tresi"" Width=""520"" Height=""420"" WindowStartupLocation=""CenterOwner"">
   <DockPanel Margin=""8"">
