@@ -186,8 +186,8 @@ namespace BraviNo.Tresi.Updater {
             if (releaseXmlExists) {
                 var xml = new XmlDocument();
                 xml.Load(path);
-                var temp = Utils.deserialize<Release>(xml.OuterXml);
-                var localfolder = Path.Combine(this._updatesLocalFolder, temp.ReleaseLocation);
+                var release = Utils.deserialize<Release>(xml.OuterXml);
+                var localfolder = Path.Combine(this._updatesLocalFolder, release.ReleaseLocation);
                 if ((Directory.Exists(localfolder) && (Directory.GetFiles(localfolder).Length > 1))) {
                     return true;
                 }
@@ -297,8 +297,8 @@ namespace BraviNo.Tresi.Updater {
                 try {
                     System.Threading.Thread.Sleep(3000);
                     this._client.DownloadFile(server, local);
-                    var temp = new FileInfo(local);
-                    if (temp.Length == 0) {
+                    var downloaded = new FileInfo(local);
+                    if (downloaded.Length == 0) {
                         //Retried below; the third time the procedure exits
                         throw new Exception(string.Format("Downloading of {0} failed. File is empty", friendlyname));
                     }

@@ -22,8 +22,8 @@ namespace BraviNo.Tresi
         public static Tuple<object,object> exec1(string script1, string name1, string methodname, IHubProxy proxy)
         {
             var a1 = ScriptRun.execute(script1, name1);
-            var x = proxy.Invoke<object>(methodname, new[] { a1 });
-            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(x), null, null);
+            var call = proxy.Invoke<object>(methodname, new[] { a1 });
+            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(call), null, null);
             return Tuple.Create<object,object>(a1, r);
         }
 
@@ -35,8 +35,8 @@ namespace BraviNo.Tresi
         {
             var a1 = ScriptRun.execute(script1, name1);
             var a2 = ScriptRun.execute(script2, name2);
-            var x = proxy.Invoke<object>(methodname, new[] { a1, a2 });
-            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(x), null, null);
+            var call = proxy.Invoke<object>(methodname, new[] { a1, a2 });
+            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(call), null, null);
             return Tuple.Create<object,object,object>(a1, a2, r);
         }
 
@@ -49,8 +49,8 @@ namespace BraviNo.Tresi
             var a1 = ScriptRun.execute(script1, name1);
             var a2 = ScriptRun.execute(script2, name2);
             var a3 = ScriptRun.execute(script3, name3);
-            var x = proxy.Invoke<object>(methodname, new[] { a1, a2, a3 });
-            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(x), null, null);
+            var call = proxy.Invoke<object>(methodname, new[] { a1, a2, a3 });
+            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(call), null, null);
             return Tuple.Create<object,object,object,object>(a1, a2, a3, r);
         }
 
@@ -64,8 +64,8 @@ namespace BraviNo.Tresi
             var a2 = ScriptRun.execute(script2, name2);
             var a3 = ScriptRun.execute(script3, name3);
             var a4 = ScriptRun.execute(script4, name4);
-            var x = proxy.Invoke<object>(methodname, new[] { a1, a2, a3, a4 });
-            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(x), null, null);
+            var call = proxy.Invoke<object>(methodname, new[] { a1, a2, a3, a4 });
+            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(call), null, null);
             return Tuple.Create<object,object,object,object,object>(a1, a2, a3, a4, r);
         }
 
@@ -80,8 +80,8 @@ namespace BraviNo.Tresi
             var a3 = ScriptRun.execute(script3, name3);
             var a4 = ScriptRun.execute(script4, name4);
             var a5 = ScriptRun.execute(script5, name5);
-            var x = proxy.Invoke<object>(methodname, new[] { a1, a2, a3, a4, a5 });
-            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(x), null, null);
+            var call = proxy.Invoke<object>(methodname, new[] { a1, a2, a3, a4, a5 });
+            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(call), null, null);
             return Tuple.Create<object,object,object,object,object,object>(a1, a2, a3, a4, a5, r);
         }
 
@@ -97,8 +97,8 @@ namespace BraviNo.Tresi
             var a4 = ScriptRun.execute(script4, name4);
             var a5 = ScriptRun.execute(script5, name5);
             var a6 = ScriptRun.execute(script6, name6);
-            var x = proxy.Invoke<object>(methodname, new[] { a1, a2, a3, a4, a5, a6 });
-            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(x), null, null);
+            var call = proxy.Invoke<object>(methodname, new[] { a1, a2, a3, a4, a5, a6 });
+            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(call), null, null);
             return Tuple.Create<object,object,object,object,object,object,object>(a1, a2, a3, a4, a5, a6, r);
         }
 
@@ -116,8 +116,8 @@ namespace BraviNo.Tresi
             var a6 = ScriptRun.execute(script6, name6);
             var a7 = ScriptRun.execute(script7, name7);
             var a8 = ScriptRun.execute(script8, name8);
-            var x = proxy.Invoke<object>(methodname, new[] { a1, a2, a3, a4, a5, a6, a7, a8 });
-            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(x), null, null);
+            var call = proxy.Invoke<object>(methodname, new[] { a1, a2, a3, a4, a5, a6, a7, a8 });
+            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(call), null, null);
             return new Tuple<object,object,object,object,object,object,object,Tuple<object,object>>(a1, a2, a3, a4, a5, a6, a7, new Tuple<object,object>(a8, r));
         }
 
@@ -136,8 +136,8 @@ namespace BraviNo.Tresi
             var a7 = ScriptRun.execute(script7, name7);
             var a8 = ScriptRun.execute(script8, name8);
             var a9 = ScriptRun.execute(script9, name9);
-            var x = proxy.Invoke<object>(methodname, new[] { a1, a2, a3, a4, a5, a6, a7, a8, a9 });
-            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(x), null, null);
+            var call = proxy.Invoke<object>(methodname, new[] { a1, a2, a3, a4, a5, a6, a7, a8, a9 });
+            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(call), null, null);
             return new Tuple<object,object,object,object,object,object,object,Tuple<object,object,object>>(a1, a2, a3, a4, a5, a6, a7, new Tuple<object,object,object>(a8, a9, r));
         }
 
@@ -157,8 +157,8 @@ namespace BraviNo.Tresi
             var a8 = ScriptRun.execute(script8, name8);
             var a9 = ScriptRun.execute(script9, name9);
             var a10 = ScriptRun.execute(script10, name10);
-            var x = proxy.Invoke<object>(methodname, new[] { a1, a2, a3, a4, a5, a6, a7, a8, a9, a10 });
-            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(x), null, null);
+            var call = proxy.Invoke<object>(methodname, new[] { a1, a2, a3, a4, a5, a6, a7, a8, a9, a10 });
+            var r = FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(call), null, null);
             return new Tuple<object,object,object,object,object,object,object,Tuple<object,object,object,object>>(a1, a2, a3, a4, a5, a6, a7, new Tuple<object,object,object,object>(a8, a9, a10, r));
         }
     }

@@ -30,17 +30,17 @@ namespace BraviNo.Tresi
         {
             // Each script runs before the call is sent, so a script that throws stops the call and
             // any later script. Script results keep the same order as the arguments.
-            var q = ScriptRun.execute(script1, name1);
-            var r = ScriptRun.execute(script2, name2);
-            var s = ScriptRun.execute(script3, name3);
-            var t = ScriptRun.execute(script4, name4);
-            var u = ScriptRun.execute(script5, name5);
-            var v = ScriptRun.execute(script6, name6);
-            var w = ScriptRun.execute(script7, name7);
-            var x = proxy.Invoke<object>(methodname, new[] { q, r, s, t, u, v, w });
+            var a1 = ScriptRun.execute(script1, name1);
+            var a2 = ScriptRun.execute(script2, name2);
+            var a3 = ScriptRun.execute(script3, name3);
+            var a4 = ScriptRun.execute(script4, name4);
+            var a5 = ScriptRun.execute(script5, name5);
+            var a6 = ScriptRun.execute(script6, name6);
+            var a7 = ScriptRun.execute(script7, name7);
+            var call = proxy.Invoke<object>(methodname, new[] { a1, a2, a3, a4, a5, a6, a7 });
             // An eighth tuple item must be nested in Rest, which is why callers read the hub
             // result from Rest.Item1.
-            return new Tuple<object, object, object, object, object, object, object, Tuple<object>>(q, r, s, t, u, v, w, new Tuple<object>(FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(x), null, null)));
+            return new Tuple<object, object, object, object, object, object, object, Tuple<object>>(a1, a2, a3, a4, a5, a6, a7, new Tuple<object>(FSharpAsync.RunSynchronously(FSharpAsync.AwaitTask(call), null, null)));
         }
 
         /// <summary>
@@ -55,27 +55,27 @@ namespace BraviNo.Tresi
             // results. exec9's tuple carries nine results in the first nine positions, so the
             // reply is the tenth position, Rest.Item3.
             return scripts.Length == 9
-                        ? exec9(scripts[0x0].Item1, scripts[0x0].Item2,
-                                scripts[0x1].Item1, scripts[0x1].Item2,
-                                scripts[0x2].Item1, scripts[0x2].Item2,
-                                scripts[0x3].Item1, scripts[0x3].Item2,
-                                scripts[0x4].Item1, scripts[0x4].Item2,
-                                scripts[0x5].Item1, scripts[0x5].Item2,
-                                scripts[0x6].Item1, scripts[0x6].Item2,
-                                scripts[0x7].Item1, scripts[0x7].Item2,
-                                scripts[0x8].Item1, scripts[0x8].Item2,
+                        ? exec9(scripts[0].Item1, scripts[0].Item2,
+                                scripts[1].Item1, scripts[1].Item2,
+                                scripts[2].Item1, scripts[2].Item2,
+                                scripts[3].Item1, scripts[3].Item2,
+                                scripts[4].Item1, scripts[4].Item2,
+                                scripts[5].Item1, scripts[5].Item2,
+                                scripts[6].Item1, scripts[6].Item2,
+                                scripts[7].Item1, scripts[7].Item2,
+                                scripts[8].Item1, scripts[8].Item2,
                                 funcName, hubProxy).Rest.Item3
                         : scripts.Length == 0xa
-                        ? exec10(scripts[0x0].Item1, scripts[0x0].Item2,
-                                 scripts[0x1].Item1, scripts[0x1].Item2,
-                                 scripts[0x2].Item1, scripts[0x2].Item2,
-                                 scripts[0x3].Item1, scripts[0x3].Item2,
-                                 scripts[0x4].Item1, scripts[0x4].Item2,
-                                 scripts[0x5].Item1, scripts[0x5].Item2,
-                                 scripts[0x6].Item1, scripts[0x6].Item2,
-                                 scripts[0x7].Item1, scripts[0x7].Item2,
-                                 scripts[0x8].Item1, scripts[0x8].Item2,
-                                 scripts[0x9].Item1, scripts[0x9].Item2,
+                        ? exec10(scripts[0].Item1, scripts[0].Item2,
+                                 scripts[1].Item1, scripts[1].Item2,
+                                 scripts[2].Item1, scripts[2].Item2,
+                                 scripts[3].Item1, scripts[3].Item2,
+                                 scripts[4].Item1, scripts[4].Item2,
+                                 scripts[5].Item1, scripts[5].Item2,
+                                 scripts[6].Item1, scripts[6].Item2,
+                                 scripts[7].Item1, scripts[7].Item2,
+                                 scripts[8].Item1, scripts[8].Item2,
+                                 scripts[9].Item1, scripts[9].Item2,
                                  funcName, hubProxy).Rest.Item4
                         : throw new Exception("Argument count too long");
         }
@@ -88,23 +88,23 @@ namespace BraviNo.Tresi
                                               Tuple<string, string>[] scripts, Unit unitVar)
         {
             return scripts.Length == 7
-                        ? exec7(scripts[0x0].Item1, scripts[0x0].Item2,
-                                scripts[0x1].Item1, scripts[0x1].Item2,
-                                scripts[0x2].Item1, scripts[0x2].Item2,
-                                scripts[0x3].Item1, scripts[0x3].Item2,
-                                scripts[0x4].Item1, scripts[0x4].Item2,
-                                scripts[0x5].Item1, scripts[0x5].Item2,
-                                scripts[0x6].Item1, scripts[0x6].Item2,
+                        ? exec7(scripts[0].Item1, scripts[0].Item2,
+                                scripts[1].Item1, scripts[1].Item2,
+                                scripts[2].Item1, scripts[2].Item2,
+                                scripts[3].Item1, scripts[3].Item2,
+                                scripts[4].Item1, scripts[4].Item2,
+                                scripts[5].Item1, scripts[5].Item2,
+                                scripts[6].Item1, scripts[6].Item2,
                                 funcName, hubProxy).Rest.Item1
                         : scripts.Length == 8
-                        ? exec8(scripts[0x0].Item1, scripts[0x0].Item2,
-                                scripts[0x1].Item1, scripts[0x1].Item2,
-                                scripts[0x2].Item1, scripts[0x2].Item2,
-                                scripts[0x3].Item1, scripts[0x3].Item2,
-                                scripts[0x4].Item1, scripts[0x4].Item2,
-                                scripts[0x5].Item1, scripts[0x5].Item2,
-                                scripts[0x6].Item1, scripts[0x6].Item2,
-                                scripts[0x7].Item1, scripts[0x7].Item2,
+                        ? exec8(scripts[0].Item1, scripts[0].Item2,
+                                scripts[1].Item1, scripts[1].Item2,
+                                scripts[2].Item1, scripts[2].Item2,
+                                scripts[3].Item1, scripts[3].Item2,
+                                scripts[4].Item1, scripts[4].Item2,
+                                scripts[5].Item1, scripts[5].Item2,
+                                scripts[6].Item1, scripts[6].Item2,
+                                scripts[7].Item1, scripts[7].Item2,
                                 funcName, hubProxy).Rest.Item2
                         : DispatchNineOrTenScripts(funcName, hubProxy, scripts, null);
         }
@@ -117,25 +117,25 @@ namespace BraviNo.Tresi
                                               Tuple<string, string>[] scripts, Unit unitVar)
         {
             return scripts.Length == 4
-                        ? exec4(scripts[0x0].Item1, scripts[0x0].Item2,
-                                scripts[0x1].Item1, scripts[0x1].Item2,
-                                scripts[0x2].Item1, scripts[0x2].Item2,
-                                scripts[0x3].Item1, scripts[0x3].Item2,
+                        ? exec4(scripts[0].Item1, scripts[0].Item2,
+                                scripts[1].Item1, scripts[1].Item2,
+                                scripts[2].Item1, scripts[2].Item2,
+                                scripts[3].Item1, scripts[3].Item2,
                                 funcName, hubProxy).Item5
                         : scripts.Length == 5
-                        ? exec5(scripts[0x0].Item1, scripts[0x0].Item2,
-                                scripts[0x1].Item1, scripts[0x1].Item2,
-                                scripts[0x2].Item1, scripts[0x2].Item2,
-                                scripts[0x3].Item1, scripts[0x3].Item2,
-                                scripts[0x4].Item1, scripts[0x4].Item2,
+                        ? exec5(scripts[0].Item1, scripts[0].Item2,
+                                scripts[1].Item1, scripts[1].Item2,
+                                scripts[2].Item1, scripts[2].Item2,
+                                scripts[3].Item1, scripts[3].Item2,
+                                scripts[4].Item1, scripts[4].Item2,
                                 funcName, hubProxy).Item6
                         : scripts.Length == 6
-                        ? exec6(scripts[0x0].Item1, scripts[0x0].Item2,
-                                scripts[0x1].Item1, scripts[0x1].Item2,
-                                scripts[0x2].Item1, scripts[0x2].Item2,
-                                scripts[0x3].Item1, scripts[0x3].Item2,
-                                scripts[0x4].Item1, scripts[0x4].Item2,
-                                scripts[0x5].Item1, scripts[0x5].Item2,
+                        ? exec6(scripts[0].Item1, scripts[0].Item2,
+                                scripts[1].Item1, scripts[1].Item2,
+                                scripts[2].Item1, scripts[2].Item2,
+                                scripts[3].Item1, scripts[3].Item2,
+                                scripts[4].Item1, scripts[4].Item2,
+                                scripts[5].Item1, scripts[5].Item2,
                                 funcName, hubProxy).Item7
                         : DispatchSevenOrEightScripts(funcName, hubProxy, scripts, null);
         }
@@ -149,19 +149,19 @@ namespace BraviNo.Tresi
                                               Tuple<string, string>[] scripts, Unit unitVar)
         {
             return scripts.Length == 1
-                        ? exec1(scripts[0x0].Item1, scripts[0x0].Item2, funcName, hubProxy).Item2
+                        ? exec1(scripts[0].Item1, scripts[0].Item2, funcName, hubProxy).Item2
                         : scripts.Length == 2
-                        ? exec2(scripts[0x0].Item1, scripts[0x0].Item2,
-                                scripts[0x1].Item1, scripts[0x1].Item2, funcName, hubProxy).Item3
+                        ? exec2(scripts[0].Item1, scripts[0].Item2,
+                                scripts[1].Item1, scripts[1].Item2, funcName, hubProxy).Item3
                         : scripts.Length == 3
-                        ? exec3(scripts[0x0].Item1, scripts[0x0].Item2,
-                                scripts[0x1].Item1, scripts[0x1].Item2,
-                                scripts[0x2].Item1, scripts[0x2].Item2, funcName, hubProxy).Item4
+                        ? exec3(scripts[0].Item1, scripts[0].Item2,
+                                scripts[1].Item1, scripts[1].Item2,
+                                scripts[2].Item1, scripts[2].Item2, funcName, hubProxy).Item4
                         : scripts.Length == 4
-                        ? exec4(scripts[0x0].Item1, scripts[0x0].Item2,
-                                scripts[0x1].Item1, scripts[0x1].Item2,
-                                scripts[0x2].Item1, scripts[0x2].Item2,
-                                scripts[0x3].Item1, scripts[0x3].Item2, funcName, hubProxy).Item5
+                        ? exec4(scripts[0].Item1, scripts[0].Item2,
+                                scripts[1].Item1, scripts[1].Item2,
+                                scripts[2].Item1, scripts[2].Item2,
+                                scripts[3].Item1, scripts[3].Item2, funcName, hubProxy).Item5
                         : DispatchFourToSixScripts(funcName, hubProxy, scripts, null);
         }
     }

@@ -46,14 +46,13 @@ namespace BraviNo.Tresi
         {
             get
             {
-                var self = this;
                 if (Volatile.Read(ref initializationStage) < 1)
                 {
                     IntrinsicFunctions.FailInit();
                 }
 
                 // Null means no cookie is selected, so deletion is off.
-                return self.SelectedCookie != null;
+                return SelectedCookie != null;
             }
         }
 
@@ -71,7 +70,6 @@ namespace BraviNo.Tresi
 
             set
             {
-                var self = this;
                 if (Volatile.Read(ref initializationStage) < 1)
                 {
                     IntrinsicFunctions.FailInit();
@@ -79,8 +77,8 @@ namespace BraviNo.Tresi
 
                 // CanDelete is derived from the selection and has no field, so its change is
                 // raised by hand on every set.
-                self.RaiseAndSetIfChanged(ref selectedCookie, value, "SelectedCookie");
-                self.OnPropertyChanged("CanDelete");
+                RaiseAndSetIfChanged(ref selectedCookie, value, "SelectedCookie");
+                OnPropertyChanged("CanDelete");
             }
         }
 
@@ -98,7 +96,6 @@ namespace BraviNo.Tresi
 
             set
             {
-                var self = this;
                 if (Volatile.Read(ref initializationStage) < 1)
                 {
                     IntrinsicFunctions.FailInit();
@@ -113,7 +110,7 @@ namespace BraviNo.Tresi
                 hasNameAndValue = !string.IsNullOrWhiteSpace(name) && !string.IsNullOrWhiteSpace(this.value);
                 // For that reason this is raised by hand, on every set, even when the result is
                 // unchanged.
-                self.OnPropertyChanged("HasNameAndValue");
+                OnPropertyChanged("HasNameAndValue");
             }
         }
 
@@ -198,7 +195,6 @@ namespace BraviNo.Tresi
 
             set
             {
-                var self = this;
                 if (Volatile.Read(ref initializationStage) < 1)
                 {
                     IntrinsicFunctions.FailInit();
@@ -209,7 +205,7 @@ namespace BraviNo.Tresi
                 RaiseAndSetIfChanged(ref this.value, value, "Value");
                 // This uses the same rule as the Name setter; Domain and Path take no part in it.
                 hasNameAndValue = !string.IsNullOrWhiteSpace(name) && !string.IsNullOrWhiteSpace(this.value);
-                self.OnPropertyChanged("HasNameAndValue");
+                OnPropertyChanged("HasNameAndValue");
             }
         }
 
@@ -227,7 +223,6 @@ namespace BraviNo.Tresi
 
             set
             {
-                var self = this;
                 if (Volatile.Read(ref initializationStage) < 1)
                 {
                     IntrinsicFunctions.FailInit();
@@ -235,7 +230,7 @@ namespace BraviNo.Tresi
 
                 // An assigned value lasts only until the next Name or Value change recomputes the
                 // field.
-                self.RaiseAndSetIfChanged(ref hasNameAndValue, value, "HasNameAndValue");
+                RaiseAndSetIfChanged(ref hasNameAndValue, value, "HasNameAndValue");
             }
         }
 
@@ -253,13 +248,12 @@ namespace BraviNo.Tresi
 
             set
             {
-                var self = this;
                 if (Volatile.Read(ref initializationStage) < 1)
                 {
                     IntrinsicFunctions.FailInit();
                 }
 
-                self.RaiseAndSetIfChanged(ref domain, value, "Domain");
+                RaiseAndSetIfChanged(ref domain, value, "Domain");
             }
         }
 
@@ -277,13 +271,12 @@ namespace BraviNo.Tresi
 
             set
             {
-                var self = this;
                 if (Volatile.Read(ref initializationStage) < 1)
                 {
                     IntrinsicFunctions.FailInit();
                 }
 
-                self.RaiseAndSetIfChanged(ref path, value, "Path");
+                RaiseAndSetIfChanged(ref path, value, "Path");
             }
         }
     }

@@ -59,7 +59,6 @@ namespace BraviNo.Tresi
 
             set
             {
-                var self = this;
                 if (Volatile.Read(ref initializationStage) < 1)
                 {
                     IntrinsicFunctions.FailInit();
@@ -67,7 +66,7 @@ namespace BraviNo.Tresi
 
                 // The command checks CanExecute again only when told to, so the change is pushed
                 // to it below.
-                self.RaiseAndSetIfChanged(ref canSave, value, "CanSave");
+                RaiseAndSetIfChanged(ref canSave, value, "CanSave");
                 // saveCommand must already be assigned before CanSave is first set, or this call
                 // fails on null.
                 saveCommand.RaiseCanExecuteChanged();

@@ -40,7 +40,7 @@ namespace BraviNo.Tresi
                 }
                 // Null is stored as None, not as Some(null). Reading Functions after that fails,
                 // because Value is taken from an absent option.
-                if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<object>(value, null))
+                if (value == null)
                 {
                     functions = null;
                     return;

@@ -34,37 +34,35 @@ namespace BraviNo.Tresi
 
 		public Flux Item(int index)
 		{
-			Flux flux = this;
-			Flux flux2 = null;
+			Flux element = null;
 			if (this.properties.TryGetValue(this.name, out object value))
 			{
 				this.isArray = true;
 				ArrayList arrayList;
-				int num;
+				int i;
 				// Past the end, nulls pad the list up to index and a new element is appended
 				// there. For example, Count 2 and index 5 adds nulls at 2, 3 and 4 and the element
 				// at 5.
 				if (index > (arrayList = (ArrayList)value).Count - 1)
 				{
-					int num2 = index - (arrayList.Count - 1) - 1;
+					int padding = index - (arrayList.Count - 1) - 1;
 					arrayList.Capacity = index + 1;
-					int num3 = num2;
-					if (1 <= num3)
+					if (1 <= padding)
 					{
-						num = 1;
+						i = 1;
 						while (true)
 						{
 							arrayList.Add(null);
-							if (num == num3)
+							if (i == padding)
 							{
 								break;
 							}
-							num++;
+							i++;
 						}
 					}
-					flux2 = new Flux(this, this.name);
-					arrayList.Add(flux2);
-					return flux2;
+					element = new Flux(this, this.name);
+					arrayList.Add(element);
+					return element;
 				}
 				// A null slot left by padding is filled with a new element. A non-Flux value
 				// throws InvalidCastException, and a negative index throws
@@ -74,40 +72,38 @@ namespace BraviNo.Tresi
 				{
 					return (Flux)arrayList[index];
 				}
-				flux2 = new Flux(this, this.name);
-				arrayList[index] = flux2;
-				return flux2;
+				element = new Flux(this, this.name);
+				arrayList[index] = element;
+				return element;
 			}
 			this.isArray = true;
-			ArrayList arrayList2 = flux.createArray(0);
-			this.properties[this.name] = arrayList2;
-			flux2 = new Flux(this, this.name);
-			arrayList2.Add(flux2);
-			return flux2;
+			ArrayList array = createArray(0);
+			this.properties[this.name] = array;
+			element = new Flux(this, this.name);
+			array.Add(element);
+			return element;
 		}
 
 		public ArrayList List
 		{
 			get
 			{
-				Flux flux = this;
 				if (this.properties.TryGetValue(this.name, out object value))
 				{
 					return (ArrayList)value;
 				}
 				// This empty list is not stored, so adding to it leaves this object unchanged.
-				return flux.createArray(0);
+				return createArray(0);
 			}
 		}
 
 		public override bool TryInvokeMember(InvokeMemberBinder binder, object[] args, out object result)
 		{
-			Flux flux = this;
 			// Names match ordinally and case-sensitively. "Array" replaces whatever is under the
 			// "Array" key, and args[0] must be a boxed int.
 			if (binder.Name.Equals("Array"))
 			{
-				ArrayList arrayList = flux.createArray((int)args[0]);
+				ArrayList arrayList = createArray((int)args[0]);
 				this.properties[binder.Name] = arrayList;
 				result = this.properties[binder.Name];
 			}

@@ -59,7 +59,6 @@ namespace BraviNo.Tresi
 
             set
             {
-                var self = this;
                 if (Volatile.Read(ref initializationStage) < 1)
                 {
                     IntrinsicFunctions.FailInit();
@@ -67,10 +66,10 @@ namespace BraviNo.Tresi
 
                 // CanDelete has no backing field of its own and is derived from the selection, so
                 // its change is raised by hand after this.
-                self.RaiseAndSetIfChanged(ref selectedHttpHeader, value, "SelectedHttpHeader");
+                RaiseAndSetIfChanged(ref selectedHttpHeader, value, "SelectedHttpHeader");
                 // This is raised on every set, even when the selection did not change; without it
                 // a control bound to CanDelete keeps its old state.
-                self.OnPropertyChanged("CanDelete");
+                OnPropertyChanged("CanDelete");
             }
         }
 
@@ -78,7 +77,6 @@ namespace BraviNo.Tresi
         {
             get
             {
-                var self = this;
                 if (Volatile.Read(ref initializationStage) < 1)
                 {
                     IntrinsicFunctions.FailInit();
@@ -86,7 +84,7 @@ namespace BraviNo.Tresi
 
                 // Null means nothing is selected, so setting SelectedHttpHeader to null turns
                 // deletion off.
-                return self.SelectedHttpHeader != null;
+                return SelectedHttpHeader != null;
             }
         }
 
@@ -104,13 +102,12 @@ namespace BraviNo.Tresi
 
             set
             {
-                var self = this;
                 if (Volatile.Read(ref initializationStage) < 1)
                 {
                     IntrinsicFunctions.FailInit();
                 }
 
-                self.RaiseAndSetIfChanged(ref restartConnection, value, "RestartConnection");
+                RaiseAndSetIfChanged(ref restartConnection, value, "RestartConnection");
             }
         }
 
@@ -206,13 +203,12 @@ namespace BraviNo.Tresi
 
             set
             {
-                var self = this;
                 if (Volatile.Read(ref initializationStage) < 1)
                 {
                     IntrinsicFunctions.FailInit();
                 }
 
-                self.RaiseAndSetIfChanged(ref selectionMessage, value, "SelectionMessage");
+                RaiseAndSetIfChanged(ref selectionMessage, value, "SelectionMessage");
             }
         }
     }

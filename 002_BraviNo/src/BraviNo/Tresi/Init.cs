@@ -37,9 +37,7 @@ namespace BraviNo.Tresi
             // An exception from either GetFiles call is not caught here and leaves exec before the
             // database is compacted.
             string[] files = Directory.GetFiles(Utils.exePath, "*.bak");
-            if (files == null) throw new System.ArgumentNullException("array");
-            int num = files.Length;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < files.Length; i++)
             {
                 TryDeleteBackup(files[i]);
             }
@@ -47,9 +45,7 @@ namespace BraviNo.Tresi
             // Matches any name ending in "errors.txt" in the shared CommonApplicationData\Tresi
             // folder, not only one log.
             files = Directory.GetFiles(fpath, "*errors.txt");
-            if (files == null) throw new System.ArgumentNullException("array");
-            num = files.Length;
-            for (int j = 0; j < num; j++)
+            for (int j = 0; j < files.Length; j++)
             {
                 TryDeleteErrorLog(files[j]);
             }

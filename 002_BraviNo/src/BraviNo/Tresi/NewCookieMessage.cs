@@ -77,7 +77,7 @@ namespace BraviNo.Tresi
         {
             // %+A prints every field by name, including the cookie object. The format is rebuilt
             // on every call.
-            FSharpFunc<NewCookieMessage, string> invoke = ExtraTopLevelOperators.PrintFormatToString((PrintfFormat<FSharpFunc<NewCookieMessage, string>, Unit, string, string>)(object)new PrintfFormat<FSharpFunc<NewCookieMessage, string>, Unit, string, string, NewCookieMessage>("%+A"));
+            FSharpFunc<NewCookieMessage, string> invoke = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<NewCookieMessage, string>, Unit, string, string, NewCookieMessage>("%+A"));
             return invoke.Invoke(this);
         }
 

@@ -52,7 +52,7 @@ namespace BraviNo.Tresi
         public override string ToString()
         {
             // Shows each field by name through %+A. A new format is built on every call.
-            FSharpFunc<OpenHubMessage, string> invoke = ExtraTopLevelOperators.PrintFormatToString((PrintfFormat<FSharpFunc<OpenHubMessage, string>, Unit, string, string>)(object)new PrintfFormat<FSharpFunc<OpenHubMessage, string>, Unit, string, string, OpenHubMessage>("%+A"));
+            FSharpFunc<OpenHubMessage, string> invoke = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<OpenHubMessage, string>, Unit, string, string, OpenHubMessage>("%+A"));
             return invoke.Invoke(this);
         }
 

@@ -64,7 +64,7 @@ namespace BraviNo.Tresi
         {
             // Prints with %+A, so each field appears with its name. The format object is built
             // again on every call.
-            FSharpFunc<OpenMethodMessage, string> invoke = ExtraTopLevelOperators.PrintFormatToString((PrintfFormat<FSharpFunc<OpenMethodMessage, string>, Unit, string, string>)(object)new PrintfFormat<FSharpFunc<OpenMethodMessage, string>, Unit, string, string, OpenMethodMessage>("%+A"));
+            FSharpFunc<OpenMethodMessage, string> invoke = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<OpenMethodMessage, string>, Unit, string, string, OpenMethodMessage>("%+A"));
             return invoke.Invoke(this);
         }
 

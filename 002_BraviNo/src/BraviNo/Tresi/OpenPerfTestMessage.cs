@@ -64,7 +64,7 @@ namespace BraviNo.Tresi
         public override string ToString()
         {
             // %+A output lists every field by name. The format is parsed again on each call.
-            FSharpFunc<OpenPerfTestMessage, string> invoke = ExtraTopLevelOperators.PrintFormatToString((PrintfFormat<FSharpFunc<OpenPerfTestMessage, string>, Unit, string, string>)(object)new PrintfFormat<FSharpFunc<OpenPerfTestMessage, string>, Unit, string, string, OpenPerfTestMessage>("%+A"));
+            FSharpFunc<OpenPerfTestMessage, string> invoke = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<OpenPerfTestMessage, string>, Unit, string, string, OpenPerfTestMessage>("%+A"));
             return invoke.Invoke(this);
         }
 

@@ -82,7 +82,6 @@ namespace BraviNo.Tresi {
         void ITabContent.GlobalFKeyHandler(Key key) {
             if (key == Key.F1) {
                 Help.openOnlineHelp("http://help.example/learn-more.aspx");
-                return;
             }
         }
     }
